@@ -358,6 +358,7 @@ namespace TollXpertICD2._4Service
                 // The one-minute sleep is outside the try, so this loop waits even after an
                 // exception.
                 iBlacklistWaitTime++;
+                iClearFile++;
                 Thread.Sleep(TimeSpan.FromMinutes(1));
             }
         }

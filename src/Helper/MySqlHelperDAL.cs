@@ -176,6 +176,8 @@ namespace TollXpertICD2._4Service.Helper
                             {
                                 dr = dt.NewRow();
                                 string[] parts = input.Split(',');
+                                EffectiveDateTime = parts[4];
+                                TimeValidUpTo = parts[5];
                                 if (parts[4].Length.Equals(18))
                                 {
                                     EffectiveDateTime = parts[4].Substring(0, 10) + " " + parts[4].Substring(10);
@@ -190,10 +192,11 @@ namespace TollXpertICD2._4Service.Helper
                                 // fields throws.
                                 dr["TagID"] = parts[1];
                                 dr["Status"] = parts[8];
-                                // parts[4] and parts[5] are parsed as they stand with the current
-                                // culture and written back as "yyyy-MM-dd HH:mm:ss".
-                                dr["EffectiveDate"] = Convert.ToDateTime(parts[4]).ToString("yyyy-MM-dd HH:mm:ss");
-                                dr["ValidUpTo"] = Convert.ToDateTime(parts[5]).ToString("yyyy-MM-dd HH:mm:ss");
+                                // The dates, rebuilt above when they came as 18 characters, are
+                                // parsed with the current culture and written back as
+                                // "yyyy-MM-dd HH:mm:ss".
+                                dr["EffectiveDate"] = Convert.ToDateTime(EffectiveDateTime).ToString("yyyy-MM-dd HH:mm:ss");
+                                dr["ValidUpTo"] = Convert.ToDateTime(TimeValidUpTo).ToString("yyyy-MM-dd HH:mm:ss");
                                 dr["ReasonCode"] = parts[6];
                                 dr["BLHID"] = BLHID;
                                 dr["SynchTime"] = ExportDateTime.ToString("yyyy-MM-dd HH:mm:ss");

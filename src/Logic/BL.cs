@@ -212,7 +212,7 @@ inner join mfastagbank mf on p.PlazaID=mf.PlazaID;");
             {
                 // This is the only wrapper in this class that logs its exception; the others
                 // swallow it silently.
-                Common.WriteLog("GetConfiguration() = " + ex.ToString());
+                Common.WriteLog("GetConfiguration() = " + ex.ToString(), false);
             }
             return blnReturn;
         }

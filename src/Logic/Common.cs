@@ -20,6 +20,16 @@ namespace TollXpertICD2._4Service.Logic
     public class Common
     {
         /// <summary>
+        /// The MTTTID values of the mtollxperttabletype rows (TypeID 39) that name the front (LPIC)
+        /// and rear (ICS) image folders.
+        /// </summary>
+        public enum PacketsImageFolder
+        {
+            LPIC = 1,
+            ICS = 2
+        }
+
+        /// <summary>
         /// Appends one line to the current hour's log file, in a folder chosen by OpertionType.
         /// Values 0 to 6 and 8 select FastagService, TransactionFile, BlacklistFile, ViolationFile,
         /// ReconcilationFile, OSIDataFile, DeleteAkcFile and BlacklistInitFile under
@@ -124,12 +134,14 @@ namespace TollXpertICD2._4Service.Logic
                 var Directories = Path.Split(ConfigHelper.Config.Seperator);
                 if (Directories.Length > 0)
                 {
-                    string finalpath = "";
+                    // Null until the first part, so the empty part before a leading separator keeps
+                    // an absolute path absolute: /a/b checks "", then /a, then /a/b.
+                    string finalpath = null;
                     foreach (var P in Directories)
                     {
                         try
                         {
-                            finalpath = finalpath.Length > 0 ? finalpath + ConfigHelper.Config.Seperator + P : P;
+                            finalpath = finalpath != null ? finalpath + ConfigHelper.Config.Seperator + P : P;
                             if (!System.IO.Directory.Exists(finalpath))
                             {
                                 System.IO.Directory.CreateDirectory(finalpath);
@@ -288,5 +300,16 @@ namespace TollXpertICD2._4Service.Logic
 
             return IsDecrypted;
         }
+    }
+
+    /// <summary>
+    /// WriteLog operation types for the packet jobs: transaction lines go under TransactionFile
+    /// and violation image lines under ViolationFile.
+    /// </summary>
+    public static class LogSeverity
+    {
+        public const int Info = 1;
+        public const int Error = 3;
+        public const int FatalErr = 1;
     }
 }

@@ -279,42 +279,42 @@ namespace TollXpertICD2._4Service.Logic
                         {
                             IsEncrypted = true;
                             encFileName = encrypedFileName;
-
-                            dictParm.Clear();
-                            // Parameter names get an "@" prefix for every server type except
-                            // MySQL.
-                            var _psign = Config.ServerDbType == DbConnectionType.MySql ? "" : "@";
-                            dictParm.Add(_psign + "PlazaID", FastagBank.PlazaID.ToString());
-                            dictParm.Add(_psign + "BatchID", HTransactionNumber);
-                            dictParm.Add(_psign + "TransHID", HTransactionNumber);
-                            dictParm.Add(_psign + "OriginatingAgency", FastagBank.SftpFolderName);
-                            dictParm.Add(_psign + "DestinationAgency", FastagBank.HeaderFileElement);
-                            dictParm.Add(_psign + "FileType", ".toll");
-                            dictParm.Add(_psign + "FileCreationDateTime", dtIst.ToString("yyyy-MM-dd HH:mm:ss"));
-                            dictParm.Add(_psign + "RecordCount", recordCount.ToString());
-                            dictParm.Add(_psign + "TotalAmount", "0");
-                            dictParm.Add(_psign + "TransactionNumber", TransHID);
-                            dictParm.Add(_psign + "FileName", onlyfileName);
-                            int TransactionCount = 0;
-                            // Records the file as a batch, then marks the included rows with
-                            // IsTagTfd=1. TransactionCount is overwritten by the update's result,
-                            // so the log reports how many rows were marked. In the shown code this
-                            // bookkeeping only happens on the PgpIntegration path.
-                            TransactionCount = BL.ExecuteProcedure(dictParm, "USP_Fastag_Transaction_IU");
-                            TransactionCount = BL.ExecuteIUQuery("update fasttagtransactionupload set IsTagTfd=1 WHERE HTransactionNumber in(" + TransHID + ");");
-                            if (TransactionCount > 0)
-                            {
-                                Common.WriteLog("Transaction Update success. TransactionCount=" + TransactionCount.ToString(), true, LogSeverity.Info);
-                            }
-                            else
-                            {
-                                Common.WriteLog("Transaction Update failed. TransactionCount=" + TransactionCount.ToString(), true, LogSeverity.Info);
-                            }
                         }
                     }
 
                     if (IsEncrypted)
                     {
+                        dictParm.Clear();
+                        // Parameter names get an "@" prefix for every server type except
+                        // MySQL.
+                        var _psign = Config.ServerDbType == DbConnectionType.MySql ? "" : "@";
+                        dictParm.Add(_psign + "PlazaID", FastagBank.PlazaID.ToString());
+                        dictParm.Add(_psign + "BatchID", HTransactionNumber);
+                        dictParm.Add(_psign + "TransHID", HTransactionNumber);
+                        dictParm.Add(_psign + "OriginatingAgency", FastagBank.SftpFolderName);
+                        dictParm.Add(_psign + "DestinationAgency", FastagBank.HeaderFileElement);
+                        dictParm.Add(_psign + "FileType", ".toll");
+                        dictParm.Add(_psign + "FileCreationDateTime", dtIst.ToString("yyyy-MM-dd HH:mm:ss"));
+                        dictParm.Add(_psign + "RecordCount", recordCount.ToString());
+                        dictParm.Add(_psign + "TotalAmount", "0");
+                        dictParm.Add(_psign + "TransactionNumber", TransHID);
+                        dictParm.Add(_psign + "FileName", onlyfileName);
+                        int TransactionCount = 0;
+                        // Records the file as a batch, then marks the included rows with
+                        // IsTagTfd=1, whichever encryption succeeded. TransactionCount is
+                        // overwritten by the update's result, so the log reports how many rows
+                        // were marked.
+                        TransactionCount = BL.ExecuteProcedure(dictParm, "USP_Fastag_Transaction_IU");
+                        TransactionCount = BL.ExecuteIUQuery("update fasttagtransactionupload set IsTagTfd=1 WHERE HTransactionNumber in(" + TransHID + ");");
+                        if (TransactionCount > 0)
+                        {
+                            Common.WriteLog("Transaction Update success. TransactionCount=" + TransactionCount.ToString(), true, LogSeverity.Info);
+                        }
+                        else
+                        {
+                            Common.WriteLog("Transaction Update failed. TransactionCount=" + TransactionCount.ToString(), true, LogSeverity.Info);
+                        }
+
                         // Moves the encrypted file into the staging folder read by the upload
                         // methods. CopyTo without overwrite throws if a file with that name is
                         // already staged, and the outer catch then ends the run before archiving.
@@ -358,7 +358,7 @@ namespace TollXpertICD2._4Service.Logic
                             // The first argument only decides which character offsets
                             // MoveViolationImage1 uses to parse the front image name. The raw
                             // front and rear names are the search terms.
-                            MoveViolationImage1(Convert.ToString(item.Key).Replace("", "F.jpg"), Convert.ToString(item.Key), Convert.ToString(item.Value));
+                            MoveViolationImage1(Convert.ToString(item.Key).Replace("F.jpg", ""), Convert.ToString(item.Key), Convert.ToString(item.Value));
                         }
                         else
                         {
