@@ -64,7 +64,10 @@ namespace TollXpertICD2._4Service.Tests
         public static string StartClean(params string[] settings)
         {
             string drive = Start(settings);
-            foreach (string folder in new[] { FastagBank.BlacklistFilepath, FastagBank.DiscountFilePath, FastagBank.ReconFilePath, FastagBank.TranFilePath })
+            foreach (string folder in new[] { FastagBank.TranFilePath, FastagBank.TranencFilePath, FastagBank.TransentFilePath, FastagBank.ReconFilePath,
+                FastagBank.DecryptTreconFilePath, FastagBank.DecryptFinalReconfilep, FastagBank.BlacklistFilepath, FastagBank.DecryptBlacklistFilepath,
+                FastagBank.DecryptFinalblacklistFilePath, FastagBank.DiscountFilePath, FastagBank.DecryptDiscountFilePath,
+                FastagBank.DecryptFinalDiscountFilePath, FastagBank.LaneImageUnprocessFilepath, FastagBank.LaneImageProcessFilePath })
             {
                 Directory.CreateDirectory(folder);
             }
