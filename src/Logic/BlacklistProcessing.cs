@@ -63,14 +63,16 @@ namespace TollXpertICD2._4Service.Logic
         }
 
         /// <summary>
-        /// Takes a plain reconciliation file as it is and decrypts a .gpg one, then loads each into
-        /// ihmcltollreconciliationd.
+        /// Decrypts a .gpg reconciliation file and takes any other file as it is, then loads each
+        /// into ihmcltollreconciliationd.
         /// </summary>
         public static void ReconciliationInsertion()
         {
+            // Verifying first creates the decrypt folder and leaves only the plain files sent as
+            // they are beside the .gpg files.
+            VerifyFiles(FastagBank.ReconFilePath, FastagBank.DecryptTreconFilePath, FastagBank.DecryptFinalReconfilep, 4);
             try
             {
-                Common.CreateDirectory(FastagBank.DecryptTreconFilePath);
                 foreach (string FileName in Directory.GetFiles(FastagBank.ReconFilePath))
                 {
                     if (!FileName.EndsWith(".gpg"))
@@ -83,7 +85,6 @@ namespace TollXpertICD2._4Service.Logic
             {
                 Common.WriteLog("ReconciliationInsertion(). Error=" + ex.ToString(), false, 4);
             }
-            VerifyFiles(FastagBank.ReconFilePath, FastagBank.DecryptTreconFilePath, FastagBank.DecryptFinalReconfilep, 4);
             LoadFiles(FastagBank.DecryptTreconFilePath, FastagBank.DecryptFinalReconfilep, null, 4, SaveReconFile);
         }
 
