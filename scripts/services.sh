@@ -53,6 +53,12 @@ mkdir -p "$SFTP_ROOT"/{Blacklist,Discount,Reconciliation,Transactions,Images,QCT
 chown -R "$SFTP_USER" "$SFTP_ROOT"
 mkdir -p "$SSHD_DIR" /run/sshd
 [ -f "$SSHD_DIR/host_ed25519_key" ] || ssh-keygen -q -t ed25519 -N '' -f "$SSHD_DIR/host_ed25519_key"
+# The bank row's FingPrintKey is this server's host key fingerprint (SHA256:...), which the
+# service checks on every connection.
+FINGERPRINT=$(ssh-keygen -l -E sha256 -f "$SSHD_DIR/host_ed25519_key.pub" | awk '{print $2}')
+mariadb tollxpert -e "SET @fingerprint = '$FINGERPRINT';
+  PREPARE setkey FROM 'UPDATE mfastagbank SET FingPrintKey = ? WHERE SftpAddress = ''127.0.0.1''';
+  EXECUTE setkey USING @fingerprint;"
 cat > "$SSHD_DIR/sshd_config" <<EOF
 Port $SFTP_PORT
 ListenAddress 127.0.0.1

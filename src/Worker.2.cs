@@ -50,7 +50,9 @@ namespace TollXpertICD2._4Service
 
                 if (isConfig)
                 {
-                    if (IsTransaction.Equals("1"))
+                    // "1".Equals keeps a flag left null by a missing key from stopping the later
+                    // jobs.
+                    if ("1".Equals(IsTransaction))
                     {
                         thTransPacket = new Thread(TransactionPacket);
                         thTransPacket.IsBackground = true;
@@ -64,13 +66,13 @@ namespace TollXpertICD2._4Service
                         thBlackPacket.IsBackground = true;
                         thBlackPacket.Start();
                     }
-                    if (IsBlacklistInit.Equals("1"))
+                    if ("1".Equals(IsBlacklistInit))
                     {
                         thTransInit = new Thread(BlacklistInit);
                         thTransInit.IsBackground = true;
                         thTransInit.Start();
                     }
-                    if (IsRecon.Equals("1"))
+                    if ("1".Equals(IsRecon))
                     {
                         thReconPacket = new Thread(ReconPacket);
                         thReconPacket.IsBackground = true;
@@ -178,9 +180,12 @@ namespace TollXpertICD2._4Service
                     {
                         BlacklistProcessing.UpdateDiffFile();
                     }
-                    Thread.Sleep(TimeSpan.FromMinutes(1));
                 }
-                catch (Exception) { }
+                catch (Exception ex)
+                {
+                    Logic.Common.WriteLog("BlacklistPacket(thread method) " + ex.ToString(), false, LogType.Blacklist);
+                }
+                Thread.Sleep(TimeSpan.FromMinutes(1));
 
                 WaiNumOfMinute = WaiNumOfMinute + 1;
             }
@@ -203,16 +208,18 @@ namespace TollXpertICD2._4Service
                         WaiNumOfMinute = 0;
                     }
                 }
-                catch (Exception) { }
+                catch (Exception ex)
+                {
+                    Logic.Common.WriteLog("BlacklistInit(thread method) " + ex.ToString(), false, 0);
+                }
                 Thread.Sleep(TimeSpan.FromMinutes(1));
             }
 
         }
 
         /// <summary>
-        /// Recon download runs on the first pass and then every 20 minutes. The ack-delete branch
-        /// fires on the first pass only, because WaiNumOfDelMin is reset to 0 and never
-        /// incremented.
+        /// Recon download runs on the first pass and then every 20 minutes, and the ack-delete
+        /// branch on the first pass and then every 5 minutes.
         /// </summary>
         public void ReconPacket()
         {
@@ -241,8 +248,12 @@ namespace TollXpertICD2._4Service
                         }
                     }
                 }
-                catch (Exception) { }
+                catch (Exception ex)
+                {
+                    Logic.Common.WriteLog("ReconPacket(thread method) " + ex.ToString(), false, LogType.Reconciliation);
+                }
                 WaiNumOfMinute = WaiNumOfMinute + 1;
+                WaiNumOfDelMin = WaiNumOfDelMin + 1;
                 Thread.Sleep(TimeSpan.FromMinutes(1));
             }
         }
@@ -282,7 +293,13 @@ namespace TollXpertICD2._4Service
                             Thread.Sleep(TimeSpan.FromMinutes(1));
                         }
                     }
-                    catch (Exception) { }
+                    catch (Exception ex)
+                    {
+                        // Only the work on a five-minute mark throws, so the extra minute moves
+                        // past that mark here too.
+                        Logic.Common.WriteLog("(QCTDataSynchronization) = " + ex.ToString(), false, 0);
+                        Thread.Sleep(TimeSpan.FromMinutes(1));
+                    }
                     Thread.Sleep(1000);
                 }
             }
@@ -296,8 +313,8 @@ namespace TollXpertICD2._4Service
 
         /// <summary>
         /// Reads every setting into ConfigHelper.Config and the flags. Any missing key that is
-        /// trimmed or converted throws, and the catch only logs, so settings after the failing key
-        /// keep their defaults.
+        /// trimmed or converted throws, and the catch logs it and throws on, so that no job starts
+        /// with the settings after the failing key at their defaults.
         /// </summary>
         private void SetVariableValue()
         {
@@ -381,6 +398,7 @@ namespace TollXpertICD2._4Service
             catch (Exception ex)
             {
                 Logic.Common.WriteLog("(SetVariableValue) = " + ex.ToString(), false, 0);
+                throw;
             }
         }
     }

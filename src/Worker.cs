@@ -60,10 +60,9 @@ namespace TollXpertICD2._4Service
 
                 if (IsConfigGet)
                 {
-                    // The flag is compared as text, so a key missing from configuration leaves it
-                    // null. Equals then throws, and the outer catch stops any later job from
-                    // starting.
-                    if (this.IsTransaction.Equals("1"))
+                    // The flag is compared as text, and a key missing from configuration leaves
+                    // it null, which turns the job off without stopping the later ones.
+                    if ("1".Equals(this.IsTransaction))
                     {
 
 
@@ -84,21 +83,21 @@ namespace TollXpertICD2._4Service
                         thBlackPacket.Start();
                     }
 
-                    if (this.IsBlacklistInit.Equals("1"))
+                    if ("1".Equals(this.IsBlacklistInit))
                     {
                         thTransInit = new Thread(this.BlacklistInit);
                         thTransInit.IsBackground = true;
                         thTransInit.Start();
                     }
 
-                    if (this.IsRecon.Equals("1"))
+                    if ("1".Equals(this.IsRecon))
                     {
                         thReconPacket = new Thread(this.ReconPacket);
                         thReconPacket.IsBackground = true;
                         thReconPacket.Start();
                     }
 
-                    if (this.IsDiscount.Equals("1"))
+                    if ("1".Equals(this.IsDiscount))
                     {
 
                         thDiscountFile = new Thread(this.DownloadDiscountFile);
@@ -221,14 +220,14 @@ namespace TollXpertICD2._4Service
                     {
                         BlacklistProcessing.UpdateDiffFile();
                     }
-
-                    Thread.Sleep(TimeSpan.FromMinutes(1));
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Common.WriteLog("BlacklistPacket(thread method) " + ex.ToString(), false, 2);
                 }
-                // The one-minute sleep sits inside the try, so after an exception the counter
-                // advances and the next pass starts without waiting.
+                // The one-minute sleep is outside the try, so this loop waits even after an
+                // exception.
+                Thread.Sleep(TimeSpan.FromMinutes(1));
                 iBlacklistWaitTime++;
             }
         }
@@ -255,9 +254,10 @@ namespace TollXpertICD2._4Service
                     }
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     IsBlackListInit = false;
+                    Common.WriteLog("BlacklistInit(thread method) " + ex.ToString(), false, 8);
                 }
 
                 Thread.Sleep(TimeSpan.FromMinutes(1));
@@ -294,11 +294,12 @@ namespace TollXpertICD2._4Service
                             // the download or the check skips it.
                             BlacklistProcessing.UpdateDiscFile();
                     }
-                    Thread.Sleep(TimeSpan.FromMinutes(1));
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Common.WriteLog("DownloadDiscountFile(thread method) " + ex.ToString(), false, 9);
                 }
+                Thread.Sleep(TimeSpan.FromMinutes(1));
                 iBlacklistWaitTime++;
             }
         }
@@ -352,8 +353,9 @@ namespace TollXpertICD2._4Service
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Common.WriteLog("ReconPacket(thread method) " + ex.ToString(), false, 4);
                 }
                 // The one-minute sleep is outside the try, so this loop waits even after an
                 // exception.
@@ -404,15 +406,19 @@ namespace TollXpertICD2._4Service
                             Thread.Sleep(TimeSpan.FromMinutes(1));
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        // Only the work on a five-minute mark throws, so the extra minute moves
+                        // past that mark here too.
+                        Common.WriteLog("(QCTDataSynchronization) = " + ex.ToString(), false, 0);
+                        Thread.Sleep(TimeSpan.FromMinutes(1));
                     }
                     Thread.Sleep(1000);
                 }
             }
             catch (Exception ex)
             {
-                // Reached only by exceptions outside the inner try, since the inner catch swallows
+                // Reached only by exceptions outside the inner try, since the inner catch logs
                 // the rest.
                 Common.WriteLog("(QCTDataSynchronization) = " + ex.ToString(), false, 0);
             }
@@ -423,8 +429,8 @@ namespace TollXpertICD2._4Service
         /// Copies settings from the host configuration into ConfigHelper.Config, FastagBank and
         /// this worker's flags, then checks the database, reads image folder names and loads the
         /// lane configuration. Keys are read in order. Any exception, such as Trim on a missing key
-        /// or Convert.ToInt32 on non-numeric text, ends the method and is only logged. Every later
-        /// setting keeps its default and the database steps are skipped.
+        /// or Convert.ToInt32 on non-numeric text, is logged and thrown on, so that no job starts
+        /// with the later settings at their defaults.
         /// </summary>
         private void SetVariableValue()
         {
@@ -525,6 +531,7 @@ namespace TollXpertICD2._4Service
             catch (Exception ex)
             {
                 Common.WriteLog("(SetVariableValue) = " + ex.ToString(), false, 0);
+                throw;
             }
         }
     }

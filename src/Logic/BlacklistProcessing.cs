@@ -90,8 +90,9 @@ namespace TollXpertICD2._4Service.Logic
 
         /// <summary>
         /// Decrypts each .gpg in Folder. Both decryptors leave the plain copy beside it without
-        /// ".gpg", and gpg leaves an empty one when it fails, so only a plain copy that is not
-        /// empty counts. Returns the names of the verified .gpg files.
+        /// ".gpg", and a failed one can leave an empty or partial copy, so only a decryption that
+        /// succeeded with a plain copy that is not empty counts. Returns the names of the verified
+        /// .gpg files.
         /// </summary>
         private static List<string> VerifyFiles(string Folder, string DecryptFolder, string FinalFolder, int type)
         {
@@ -102,18 +103,20 @@ namespace TollXpertICD2._4Service.Logic
                 Common.CreateDirectory(FinalFolder);
                 foreach (string GpgFile in Directory.GetFiles(Folder, "*.gpg"))
                 {
+                    bool IsDecrypted;
                     if (ConfigHelper.Config.GpgIntegType == 1)
                     {
-                        Common.DecryptFile(GpgFile, type);
+                        IsDecrypted = Common.DecryptFile(GpgFile, type);
                     }
                     else
                     {
                         Task<string> task = new PgpIntegration().DecryptFile(GpgFile, type);
                         task.Wait();
+                        IsDecrypted = task.Result.Length > 0;
                     }
 
                     FileInfo PlainFile = new FileInfo(GpgFile.Replace(".gpg", ""));
-                    if (PlainFile.Exists && PlainFile.Length > 0)
+                    if (IsDecrypted && PlainFile.Exists && PlainFile.Length > 0)
                     {
                         PlainFile.MoveTo(Path.Combine(DecryptFolder, PlainFile.Name), true);
                         File.Move(GpgFile, Path.Combine(FinalFolder, Path.GetFileName(GpgFile)), true);

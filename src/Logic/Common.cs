@@ -90,11 +90,12 @@ namespace TollXpertICD2._4Service.Logic
 
                 string Fullpath = finalfolderpath + ConfigHelper.Config.Seperator + DateTime.Now.Hour.ToString() + ".txt";
                 FileStream Fs = null;
-                // Creates the hour's file empty; the using block closes the handle before the
-                // append below reopens it.
+                // Creates the hour's file empty, shared like the append below so that two threads
+                // starting the same hour don't lock each other out; the using block closes the
+                // handle before the append below reopens it.
                 if (!System.IO.File.Exists(Fullpath))
                 {
-                    using (Fs = System.IO.File.Create(Fullpath))
+                    using (Fs = new FileStream(Fullpath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite))
                     {
                     }
 
@@ -171,9 +172,8 @@ namespace TollXpertICD2._4Service.Logic
         /// <summary>
         /// Runs gpg -e with FastagBank.PublicKeyPath passed as the -r recipient. By default gpg
         /// writes the encrypted copy next to the input with .gpg appended and leaves the input in
-        /// place. The method returns true once the process has run to exit without an exception;
-        /// the exit code is not examined. Only standard output is captured, so gpg's messages on
-        /// stderr go to the service's own stderr.
+        /// place. The method returns true only when gpg exits with 0. Only standard output is
+        /// captured, so gpg's messages on stderr go to the service's own stderr.
         /// </summary>
         public static bool EncryptFile(string FilePath)
         {
@@ -183,7 +183,7 @@ namespace TollXpertICD2._4Service.Logic
                 string Command = "gpg -e -r " + ShellQuote(FastagBank.PublicKeyPath) + " " + ShellQuote(FilePath);
                 Common.WriteLog(Command, true, 1);
 
-                Process p = new Process
+                using Process p = new Process
                 {
                     StartInfo = new ProcessStartInfo
                     {
@@ -207,7 +207,7 @@ namespace TollXpertICD2._4Service.Logic
                     Common.WriteLog("EncryptFile() Result-" + result + " File Name = " + FilePath, true, 1);
                 }
 
-                Isencrypted = true;
+                Isencrypted = p.ExitCode == 0;
             }
             catch (Exception ex)
             {
@@ -221,7 +221,8 @@ namespace TollXpertICD2._4Service.Logic
         /// Runs gpg -d, and bash redirects the plaintext to the input path with every ".gpg"
         /// removed: /data/in/BL1.xml.gpg goes to /data/in/BL1.xml, and an existing file there is
         /// overwritten. type picks the log folder, as in WriteLog. As with EncryptFile, true only
-        /// means the process ran without an exception.
+        /// when gpg exits with 0: a wrong key or a damaged file can leave part of the plaintext
+        /// behind, and that is a failure.
         /// </summary>
         public static bool DecryptFile(string FilePath, int type = 0)
         {
@@ -231,7 +232,7 @@ namespace TollXpertICD2._4Service.Logic
                 string Command = "gpg -d " + ShellQuote(FilePath) + " > " + ShellQuote(FilePath.Replace(".gpg", ""));
                 Common.WriteLog("Going tod deccrypt- " + Command + ", File Name = " + FilePath, true, type);
 
-                Process p = new Process
+                using Process p = new Process
                 {
                     StartInfo = new ProcessStartInfo
                     {
@@ -249,7 +250,7 @@ namespace TollXpertICD2._4Service.Logic
                 string result = p.StandardOutput.ReadToEnd();
 
                 p.WaitForExit();
-                IsDecrypted = true;
+                IsDecrypted = p.ExitCode == 0;
             }
             catch (Exception ex)
             {
@@ -260,9 +261,10 @@ namespace TollXpertICD2._4Service.Logic
         }
 
         /// <summary>
-        /// Runs gpg -d with no redirect, so the decrypted content comes back on standard output and
-        /// is written whole into the log, in the BlacklistFile folder by default. It writes and
-        /// removes no file. It returns true when the process ran without an exception.
+        /// Runs gpg -d with no redirect, so the decrypted content comes back on standard output;
+        /// only its length is written into the log, in the BlacklistFile folder by default, never
+        /// the plaintext. It writes and removes no file. It returns true when the process ran
+        /// without an exception.
         /// </summary>
         public static bool DeleteSFTFile(string FilePath, int type = 2)
         {
@@ -272,7 +274,7 @@ namespace TollXpertICD2._4Service.Logic
                 string Command = "gpg -d " + ShellQuote(FilePath);
                 Common.WriteLog("Going tod deccrypt- " + Command + ", File Name = " + FilePath, true, type);
 
-                Process p = new Process
+                using Process p = new Process
                 {
                     StartInfo = new ProcessStartInfo
                     {
@@ -289,7 +291,7 @@ namespace TollXpertICD2._4Service.Logic
 
                 p.WaitForExit();
 
-                Common.WriteLog("DecryptFile() Result-" + result + " File Name = " + FilePath, true, type);
+                Common.WriteLog("DecryptFile() Result length-" + result.Length + " File Name = " + FilePath, true, type);
 
                 IsDecrypted = true;
             }

@@ -21,6 +21,15 @@ namespace TollXpertICD2._4Service.Logic
     public class NeonSftp
     {
         /// <summary>
+        /// Trusts the server only when the SHA256 fingerprint of its host key, written as
+        /// ssh-keygen -l shows it (SHA256:...), is the bank row's FingPrintKey.
+        /// </summary>
+        private static void CheckHostKey(object sender, Renci.SshNet.Common.HostKeyEventArgs e)
+        {
+            e.CanTrust = ("SHA256:" + e.FingerPrintSHA256).Equals(FastagBank.FingPrintKey);
+        }
+
+        /// <summary>
         /// Fetches files from SftpBlacklistPath into FastagBank.BlacklistFilepath and removes each
         /// one from the server after its download returns; logs go to the BlacklistFile folder
         /// (type 2). An exception on any file ends the loop, so that file and all later ones stay
@@ -44,23 +53,25 @@ namespace TollXpertICD2._4Service.Logic
 
                     using (var SftpClient = new SftpClient(connectionInfo))
                     {
+                        // Refuses a server whose host key is not the bank's.
+                        SftpClient.HostKeyReceived += CheckHostKey;
                         try
                         {
                             SftpClient.Connect();
                             // The listing returns every entry in the remote folder, folders
-                            // included; the length check below is the only filter.
+                            // included; the file and length checks below filter them.
                             IEnumerable<SftpFile> Files = SftpClient.ListDirectory(SftpFilepath);
                             string path = "";
                             foreach (var Afile in Files)
                             {
-                                // Only entries whose full remote path is longer than 30 characters
-                                // are fetched. For example, under a 20-character folder path plus
-                                // the separator, a name needs at least 10 characters (20 + 1 + 10
-                                // = 31).
-                                if (Afile.FullName.Length > 30)
+                                // Only files whose full remote path is longer than 30 characters
+                                // are fetched; ".", ".." and subfolders are not files. For
+                                // example, under a 20-character folder path plus the separator, a
+                                // name needs at least 10 characters (20 + 1 + 10 = 31).
+                                if (Afile.IsRegularFile && Afile.FullName.Length > 30)
                                 {
                                     path = Path.Combine(FastagBank.BlacklistFilepath, Afile.Name);
-                                    using (Stream fileStream = File.OpenWrite(path))
+                                    using (Stream fileStream = File.Create(path))
                                     {
                                         Common.WriteLog("Going to download source path=" + Afile.FullName + " & destination path" + path, true, 2);
 
@@ -98,6 +109,8 @@ namespace TollXpertICD2._4Service.Logic
                     // according to IsSftpDiscFocefully.
                     using (var SftpClient = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                     {
+                        // Refuses a server whose host key is not the bank's.
+                        SftpClient.HostKeyReceived += CheckHostKey;
                         try
                         {
                             SftpClient.Connect();
@@ -105,10 +118,10 @@ namespace TollXpertICD2._4Service.Logic
                             string path = "";
                             foreach (var Afile in Files)
                             {
-                                if (Afile.FullName.Length > 30)
+                                if (Afile.IsRegularFile && Afile.FullName.Length > 30)
                                 {
                                     path = Path.Combine(FastagBank.BlacklistFilepath, Afile.Name);
-                                    using (Stream fileStream = File.OpenWrite(path))
+                                    using (Stream fileStream = File.Create(path))
                                     {
                                         Common.WriteLog("Going to download source path=" + Afile.FullName + " & destination path" + path, true, 2);
 
@@ -165,6 +178,8 @@ namespace TollXpertICD2._4Service.Logic
                 string SftpFilepath = ConfigHelper.Config.SftpBlacklistPath;
                 using (var SftpClient = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
+                    // Refuses a server whose host key is not the bank's.
+                    SftpClient.HostKeyReceived += CheckHostKey;
                     try
                     {
                         SftpClient.Connect();
@@ -217,7 +232,7 @@ namespace TollXpertICD2._4Service.Logic
             try
             {
                 // Common.CreateDirectory swallows its own errors, so a folder it cannot create
-                // shows up later as a failed File.OpenWrite that gets logged.
+                // shows up later as a failed File.Create that gets logged.
                 if (!Directory.Exists(FastagBank.ReconFilePath))
                 {
                     Common.CreateDirectory(FastagBank.ReconFilePath);
@@ -226,6 +241,8 @@ namespace TollXpertICD2._4Service.Logic
                 string SftpFilepath = ConfigHelper.Config.SftpReconciliationPath;
                 using (var SftpClient = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
+                    // Refuses a server whose host key is not the bank's.
+                    SftpClient.HostKeyReceived += CheckHostKey;
                     try
                     {
                         SftpClient.Connect();
@@ -233,15 +250,16 @@ namespace TollXpertICD2._4Service.Logic
                         string path = "";
                         foreach (var file in Files)
                         {
-                            // Only names longer than 10 characters are fetched, which also skips
-                            // the . and .. entries in a listing. For example, R_0001.csv (10
-                            // characters) is skipped and R_00001.csv (11) is fetched.
-                            if (file.Name.Length > 10)
+                            // Only files with names longer than 10 characters are fetched, which
+                            // also skips the . and .. entries and subfolders in a listing. For
+                            // example, R_0001.csv (10 characters) is skipped and R_00001.csv (11)
+                            // is fetched.
+                            if (file.IsRegularFile && file.Name.Length > 10)
                             {
                                 path = Path.Combine(FastagBank.ReconFilePath, file.Name);
                                 Common.WriteLog("Going to download source path=" + file.FullName + " & destination path" + path, true, 4);
 
-                                using (Stream fileStream = File.OpenWrite(path))
+                                using (Stream fileStream = File.Create(path))
                                 {
                                     SftpClient.DownloadFile(file.FullName, fileStream);
                                     Thread.Sleep(1000);
@@ -298,6 +316,8 @@ namespace TollXpertICD2._4Service.Logic
                 string SftpFilepath = ConfigHelper.Config.SftpFileAckPath;
                 using (var SftpClient = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
+                    // Refuses a server whose host key is not the bank's.
+                    SftpClient.HostKeyReceived += CheckHostKey;
                     try
                     {
                         SftpClient.Connect();
@@ -365,6 +385,8 @@ namespace TollXpertICD2._4Service.Logic
             {
                 using (var SftpClient = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
+                    // Refuses a server whose host key is not the bank's.
+                    SftpClient.HostKeyReceived += CheckHostKey;
                     try
                     {
                         SftpClient.Connect();
@@ -379,7 +401,7 @@ namespace TollXpertICD2._4Service.Logic
                                 {
                                     // Joins remoteDirectory with the bare local file name, so
                                     // /data/out/T1.csv uploaded to /in becomes /in/T1.csv.
-                                    string RemotefilePath = Path.Combine(remoteDirectory, new FileInfo(Fpath).Name);
+                                    string RemotefilePath = remoteDirectory.TrimEnd('/') + "/" + new FileInfo(Fpath).Name;
                                     SftpClient.UploadFile(fileStream, RemotefilePath, true, null);
 
                                     Common.WriteLog("File Name=" + Fpath + " Uploaded Sucessfully.", true, 1);
@@ -433,6 +455,8 @@ namespace TollXpertICD2._4Service.Logic
             {
                 using (var SftpClient = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
+                    // Refuses a server whose host key is not the bank's.
+                    SftpClient.HostKeyReceived += CheckHostKey;
                     try
                     {
                         SftpClient.Connect();
@@ -442,7 +466,7 @@ namespace TollXpertICD2._4Service.Logic
 
                         using (Stream fileStream = File.OpenRead(SourcePath))
                         {
-                            string RemotefilePath = Path.Combine(remoteDirectory, new FileInfo(SourcePath).Name);
+                            string RemotefilePath = remoteDirectory.TrimEnd('/') + "/" + new FileInfo(SourcePath).Name;
                             SftpClient.UploadFile(fileStream, RemotefilePath, true, null);
 
                             Thread.Sleep(1000);

@@ -9,6 +9,7 @@
  * swallowed, so callers see failure only as a false return or as files left where they were.
  */
 using Renci.SshNet;
+using Renci.SshNet.Common;
 using Renci.SshNet.Sftp;
 using System;
 using System.IO;
@@ -24,6 +25,15 @@ namespace TollXpertICD2._4Service.Logic
     /// </summary>
     public class NeonSftp
     {
+        /// <summary>
+        /// Trusts the server only when the SHA256 fingerprint of its host key, written as
+        /// ssh-keygen -l shows it (SHA256:...), is the bank row's FingPrintKey.
+        /// </summary>
+        private static void CheckHostKey(object sender, HostKeyEventArgs e)
+        {
+            e.CanTrust = ("SHA256:" + e.FingerPrintSHA256).Equals(FastagBank.FingPrintKey);
+        }
+
         /// <summary>
         /// Downloads every matching .gpg entry from the remote blacklist directory into
         /// FastagBank.BlacklistFilepath and removes each remote entry after its local file exists.
@@ -59,6 +69,8 @@ namespace TollXpertICD2._4Service.Logic
                     });
                     using (var sftp = new SftpClient(connectionInfo))
                     {
+                        // Refuses a server whose host key is not the bank's.
+                        sftp.HostKeyReceived += CheckHostKey;
                         try
                         {
                             // The connect flag and its time are written before Connect is
@@ -98,11 +110,10 @@ namespace TollXpertICD2._4Service.Logic
                                     // directories with the same file name would write to the same
                                     // local path.
                                     destinationPath = Path.Combine(FastagBank.BlacklistFilepath, file.Name);
-                                    // File.OpenWrite opens an existing file without truncating it
-                                    // and creates the file when it is absent. The stream stays
-                                    // open until the using block ends, after the remote delete
-                                    // below.
-                                    using (Stream fileStream = File.OpenWrite(destinationPath))
+                                    // File.Create empties an existing file and creates the file
+                                    // when it is absent. The stream stays open until the using
+                                    // block ends, after the remote delete below.
+                                    using (Stream fileStream = File.Create(destinationPath))
                                     {
                                         Common.WriteLog("Going to download source path=" + file.FullName + " & destination path" + destinationPath, true, 2);
                                         // Copies the whole remote file into the local stream. If
@@ -188,6 +199,8 @@ namespace TollXpertICD2._4Service.Logic
                     // the removal of an old local copy.
                     using (var sftp = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                     {
+                        // Refuses a server whose host key is not the bank's.
+                        sftp.HostKeyReceived += CheckHostKey;
                         try
                         {
                             if (ConfigHelper.Config.IsSftpMonitor.Equals(1))
@@ -312,6 +325,8 @@ namespace TollXpertICD2._4Service.Logic
                 // the two key-aware download methods.
                 using (var sftp = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
+                    // Refuses a server whose host key is not the bank's.
+                    sftp.HostKeyReceived += CheckHostKey;
                     try
                     {
                         if (ConfigHelper.Config.IsSftpMonitor.Equals(1))
@@ -408,6 +423,8 @@ namespace TollXpertICD2._4Service.Logic
                     });
                     using (var sftp = new SftpClient(connectionInfo))
                     {
+                        // Refuses a server whose host key is not the bank's.
+                        sftp.HostKeyReceived += CheckHostKey;
                         try
                         {
                             if (ConfigHelper.Config.IsSftpMonitor.Equals(1))
@@ -430,7 +447,7 @@ namespace TollXpertICD2._4Service.Logic
                                 if (file.FullName.Length > 30 && file.Name.EndsWith(".gpg"))
                                 {
                                     destinationPath = Path.Combine(FastagBank.DiscountFilePath, file.Name);
-                                    using (Stream fileStream = File.OpenWrite(destinationPath))
+                                    using (Stream fileStream = File.Create(destinationPath))
                                     {
                                         Common.WriteLog("Going to download source path=" + file.FullName + " & destination path" + destinationPath,true,9);
                                         sftp.DownloadFile(file.FullName, fileStream);
@@ -485,6 +502,8 @@ namespace TollXpertICD2._4Service.Logic
                 {
                     using (var sftp = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                     {
+                        // Refuses a server whose host key is not the bank's.
+                        sftp.HostKeyReceived += CheckHostKey;
                         try
                         {
                             if (ConfigHelper.Config.IsSftpMonitor.Equals(1))
@@ -598,7 +617,7 @@ namespace TollXpertICD2._4Service.Logic
             bool flag = false;
             try
             {
-                // Creates the local folder on first use, so File.OpenWrite below does not fail
+                // Creates the local folder on first use, so File.Create below does not fail
                 // because a directory is missing.
                 if (Directory.Exists(FastagBank.ReconFilePath) == false)
                 {
@@ -607,6 +626,8 @@ namespace TollXpertICD2._4Service.Logic
                 string sftpBlacklistPath = ConfigHelper.Config.SftpReconciliationPath;
                 using (var sftp = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
+                    // Refuses a server whose host key is not the bank's.
+                    sftp.HostKeyReceived += CheckHostKey;
                     try
                     {
                         if (ConfigHelper.Config.IsSftpMonitor.Equals(1))
@@ -625,14 +646,14 @@ namespace TollXpertICD2._4Service.Logic
                         {
                             // This length rule replaces the .gpg filter used by the other
                             // downloads. "." and ".." are skipped, and so is any name of ten
-                            // characters or fewer, such as "recon1.csv", whatever its extension.
-                            if (file.Name.Length > 10)
+                            // characters or fewer, such as "recon1.csv", whatever its extension,
+                            // and any entry that is not a file, such as a subfolder.
+                            if (file.IsRegularFile && file.Name.Length > 10)
                             {
                                 destinationPath = Path.Combine(FastagBank.ReconFilePath, file.Name);
                                 Common.WriteLog("Going to download source path=" + file.FullName + " & destination path" + destinationPath, true, 4);
-                                // The file is opened without truncation and without removing an
-                                // earlier local copy first.
-                                using (Stream fileStream = File.OpenWrite(destinationPath))
+                                // An earlier local copy of the same name is emptied first.
+                                using (Stream fileStream = File.Create(destinationPath))
                                 {
                                     sftp.DownloadFile(file.FullName, fileStream);
                                     // Pauses one second per file, half the wait used by the .gpg
@@ -711,6 +732,8 @@ namespace TollXpertICD2._4Service.Logic
                 string sftpBlacklistPath = ConfigHelper.Config.SftpFileAckPath;
                 using (var sftp = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
+                    // Refuses a server whose host key is not the bank's.
+                    sftp.HostKeyReceived += CheckHostKey;
                     try
                     {
                         if (ConfigHelper.Config.IsSftpMonitor.Equals(1))
@@ -806,6 +829,8 @@ namespace TollXpertICD2._4Service.Logic
             {
                 using (var sftp = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
+                    // Refuses a server whose host key is not the bank's.
+                    sftp.HostKeyReceived += CheckHostKey;
                     try
                     {
                         if (ConfigHelper.Config.IsSftpMonitor.Equals(1))
@@ -830,9 +855,10 @@ namespace TollXpertICD2._4Service.Logic
                                 // be removed.
                                 using (Stream fs = File.OpenRead(fileName))
                                 {
-                                    // The remote name is the local file name with no folder part.
-                                    // For example, C:\out\tx1.xml goes to remoteDirectory/tx1.xml.
-                                    string destinationPath = Path.Combine(remoteDirectory, new FileInfo(fileName).Name);
+                                    // The remote name is the local file name with no folder part,
+                                    // joined with the SFTP separator on every platform. For
+                                    // example, C:\out\tx1.xml goes to remoteDirectory/tx1.xml.
+                                    string destinationPath = remoteDirectory.TrimEnd('/') + "/" + new FileInfo(fileName).Name;
                                     // The true argument allows overwrite, so a remote file with
                                     // the same name is replaced instead of causing an error.
                                     sftp.UploadFile(fs, destinationPath, true);
@@ -905,6 +931,8 @@ namespace TollXpertICD2._4Service.Logic
             {
                 using (var sftp = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
+                    // Refuses a server whose host key is not the bank's.
+                    sftp.HostKeyReceived += CheckHostKey;
                     try
                     {
                         if (ConfigHelper.Config.IsSftpMonitor.Equals(1))
@@ -922,7 +950,7 @@ namespace TollXpertICD2._4Service.Logic
                         string sftpDirPath = ConfigHelper.Config.SftpTransactionsPath;
                         using (Stream fs = File.OpenRead(SourcePath))
                         {
-                            string destinationPath = Path.Combine(sftpDirPath, new FileInfo(SourcePath).Name);
+                            string destinationPath = sftpDirPath.TrimEnd('/') + "/" + new FileInfo(SourcePath).Name;
                             // Overwrite is allowed, so sending the same file name twice replaces
                             // the earlier remote copy.
                             sftp.UploadFile(fs, destinationPath, true);

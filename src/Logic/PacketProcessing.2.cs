@@ -114,7 +114,6 @@ namespace TollXpertICD2._4Service.Logic
 
                     string BatchID;
 
-                    System.IO.StreamWriter txtFile = null; //txtFile is used to Writethe file
 
                     // BatchID comes from a second clock read, so it can differ from dt1, which is
                     // used in the file name and header, by the time that passed in between.
@@ -123,7 +122,8 @@ namespace TollXpertICD2._4Service.Logic
                     // Append mode means that, if the file already existed, this batch's header,
                     // rows and trailer are added after its old content.
                     to = System.IO.File.Open(strFolderPath, System.IO.FileMode.Append);
-                    txtFile = new System.IO.StreamWriter(to);
+                    // The using declaration also closes the file when a row throws below.
+                    using System.IO.StreamWriter txtFile = new System.IO.StreamWriter(to); //txtFile is used to Writethe file
 
                     // The record count is padded to ten digits, so 42 becomes "0000000042". The
                     // trailer repeats this same count, so it must stay equal to the number of
@@ -151,9 +151,8 @@ namespace TollXpertICD2._4Service.Logic
                         if (i.Equals(1))
                         {
                             // Front image name is the key and rear image name is the value. A
-                            // repeated front name throws on Add, and the outer catch then ends
-                            // this run before any image is moved.
-                            dicImages.Add(Convert.ToString(dr["FRIMAGENAME"]), Convert.ToString(dr["REARVIMAGENAME"]));
+                            // repeated front name, such as a blank one, is queued once.
+                            dicImages.TryAdd(Convert.ToString(dr["FRIMAGENAME"]), Convert.ToString(dr["REARVIMAGENAME"]));
                         }
 
 
@@ -605,6 +604,7 @@ namespace TollXpertICD2._4Service.Logic
                                 Common.WriteLog("Uploaded File Name -" + fileInfo.FullName, true, (int)LogType.GeneralFileApi);
 
                                 blnSuccess1 = false;
+                                blnSucess = true;
 
                                 var destinationfile = Destinationpath + Config.Seperator + fileInfo.Name;
                                 Common.WriteLog("Going to sent file -" + destinationfile, true, (int)LogType.GeneralFileApi);
@@ -653,15 +653,15 @@ namespace TollXpertICD2._4Service.Logic
 
                     if (Config.IsLinux)
                     {
-                        // The whole folder is passed for upload at once, not file by file. On the
-                        // non-Linux path the upload result is not used.
+                        // The whole folder is passed for upload at once, not file by file.
                         blnSuccess = objSftpUpload.UploadFile(values, SftpPath);
                     }
                     else
                     {
-                        SftpUploadDownload.UploadToSFTP(values, SftpPath, (int)LogType.GeneralFileApi);
+                        blnSuccess = SftpUploadDownload.UploadToSFTP(values, SftpPath, (int)LogType.GeneralFileApi);
                     }
                 }
+                blnSucess = blnSuccess;
             }
             catch (Exception ex)
             {
@@ -711,9 +711,9 @@ namespace TollXpertICD2._4Service.Logic
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                Common.WriteLog("ImageMove(). Error=" + ex.ToString(), false, (int)LogType.General);
             }
         }
 
@@ -782,9 +782,9 @@ namespace TollXpertICD2._4Service.Logic
 
                     }
 
-                    // Values starts with a comma, so a length over 10 needs more than the comma
-                    // plus a short number. Substring(1) below drops that leading comma.
-                    if (Values.Length > 10)
+                    // Values starts with a comma and holds a number for each row answered
+                    // "DONE". Substring(1) below drops that leading comma.
+                    if (Values.Length > 0)
                     {
 
                         // The numbers are placed unquoted in the filter, for example
@@ -826,6 +826,7 @@ namespace TollXpertICD2._4Service.Logic
             }
 
             System.Threading.Thread.Sleep(10);
+            IsPacketInProcess = false;
         }
 
         /// <summary>
@@ -870,6 +871,7 @@ namespace TollXpertICD2._4Service.Logic
                                 Common.WriteLog("Uploaded File Name -" + fileInfo.FullName, true, (int)LogType.GeneralFileApi);
 
                                 blnSuccess1 = false;
+                                blnSucess = true;
 
                                 // Sent QCT files go to the sent folder root, not into a dated
                                 // subfolder.

@@ -27,8 +27,9 @@ namespace TollXpertICD2._4Service.Logic
     public class PacketProcessing
     {
         /// <summary>
-        /// Set to true when a packet, QC or upload run starts. The packet and upload methods set it
-        /// back to false after their catch blocks, so it is cleared even when the run throws.
+        /// Set to true when a packet, QC or upload run starts. The packet, QC and upload methods
+        /// set it back to false after their catch blocks, so it is cleared even when the run
+        /// throws.
         /// </summary>
         public static bool IsPacketInProcess = false;
         /// <summary>
@@ -147,7 +148,8 @@ namespace TollXpertICD2._4Service.Logic
                     // starts directly with #HEADER, and every record line is preceded by its own
                     // newline.
                     fs = File.Open(FilePath, FileMode.Append);
-                    StreamWriter writeFile = new StreamWriter(fs);
+                    // The using declaration also closes the file when a row throws below.
+                    using StreamWriter writeFile = new StreamWriter(fs);
                     // For 37 rows the header reads #HEADER,<folder>,<element>,TOLL,<yyyy/MM/dd
                     // HH:mm:ss>,0000000037,0000000000,<stamp>. The count is zero-padded to ten
                     // digits and the amount field is fixed at ten zeros.
@@ -160,13 +162,12 @@ namespace TollXpertICD2._4Service.Logic
                     {
                         TransactionPacket = string.Empty;
                         // Only rows with IsViolation equal to 1 have their front and rear image
-                        // names queued for copying after the file is finished. Dictionary.Add
-                        // throws if the same front image name appears twice, which ends the whole
-                        // run in the outer catch.
+                        // names queued for copying after the file is finished. A front image name
+                        // that appears again, such as a blank one, is queued once.
                         int violation = Convert.ToInt32(RowItem["IsViolation"]);
                         if (violation.Equals(1))
                         {
-                            keyValuePairs.Add(Convert.ToString(RowItem["FRIMAGENAME"]), Convert.ToString(RowItem["REARVIMAGENAME"]));
+                            keyValuePairs.TryAdd(Convert.ToString(RowItem["FRIMAGENAME"]), Convert.ToString(RowItem["REARVIMAGENAME"]));
                         }
 
                         writeFile.Write(Environment.NewLine);
@@ -666,6 +667,7 @@ namespace TollXpertICD2._4Service.Logic
                         {
                             Common.WriteLog("Uploaded File Name -" + fInfo.FullName, true, LogSeverity.Info);
                             uploaded = false;
+                            uploadedStatus = true;
                             string destinationFile = destnTrans + Config.Seperator + fInfo.Name;
                             Common.WriteLog("Going to sent file -" + destinationFile, true, LogSeverity.Info);
                             // MoveTo throws if the sent folder already holds a file with that
@@ -719,9 +721,10 @@ namespace TollXpertICD2._4Service.Logic
                     }
                     else
                     {
-                        objSftpUpload.UploadFile(ImageSource, remoteDirectory);
+                        status = objSftpUpload.UploadFile(ImageSource, remoteDirectory);
                     }
                 }
+                uploadedStatus = status;
             }
             catch (Exception ex)
             {
@@ -742,8 +745,8 @@ namespace TollXpertICD2._4Service.Logic
             try
             {
                 // Moves every file under the given folder into
-                // LaneImageProcessFilePath/<date>/<parent folder name>/. Any error stops the loop
-                // silently, leaving the remaining files in place.
+                // LaneImageProcessFilePath/<date>/<parent folder name>/. Any error is logged and
+                // stops the loop, leaving the remaining files in place.
                 string[] FilePaths = System.IO.Directory.GetFiles(FilePath, "*.*", System.IO.SearchOption.AllDirectories);
                 if (FilePaths.Length != 0)
                 {
@@ -777,8 +780,9 @@ namespace TollXpertICD2._4Service.Logic
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Common.WriteLog("ImageMove(). Error=" + ex.ToString(), false, LogSeverity.Error);
             }
         }
 
@@ -848,10 +852,9 @@ namespace TollXpertICD2._4Service.Logic
                             Common.WriteLog("Transaction Updatation failed. Transaction Number = " + item["LaneTransactionNumber"].ToString(), false, LogSeverity.Info);
                         }
                     }
-                    // The XML is written only when the comma-prefixed list is longer than ten
-                    // characters. For example, ",1234567890" (11 characters) passes, while ",123"
-                    // does not.
-                    if (LaneTransactions.Length > 10)
+                    // The XML is written when at least one row was confirmed, so the
+                    // comma-prefixed list holds at least one number, for example ",123".
+                    if (LaneTransactions.Length > 0)
                     {
                         // Keeps only the rows the procedure confirmed, by filtering the original
                         // table with an IN list of their lane transaction numbers.
@@ -891,6 +894,7 @@ namespace TollXpertICD2._4Service.Logic
                 Common.WriteLog("CreateQCTPackets(). Error=" + ex.ToString(), false, LogSeverity.FatalErr);
             }
             System.Threading.Thread.Sleep(10);
+            IsPacketInProcess = false;
         }
         /// <summary>
         /// Upload Created QC packets on FTP
@@ -939,6 +943,7 @@ namespace TollXpertICD2._4Service.Logic
                         {
                             Common.WriteLog("Uploaded File Name -" + fInfo.FullName, true, LogSeverity.Info);
                             uploaded = false;
+                            uploadedStatus = true;
                             string destinationFile = FastagBank.TransentFilePath + Config.Seperator + fInfo.Name;
                             Common.WriteLog("Going to sent file -" + destinationFile, true, LogSeverity.Info);
                             fInfo.MoveTo(destinationFile);

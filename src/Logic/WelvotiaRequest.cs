@@ -37,7 +37,7 @@ namespace TollXpertICD2._4Service.Logic
 
                     StringContent content = new StringContent(strbody, Encoding.UTF8, "application/json");
 
-                    Task<HttpResponseMessage> result = client.PostAsync("http://trip-api.example/api/MTApi/Authenticate", content);
+                    Task<HttpResponseMessage> result = client.PostAsync("https://trip-api.example/api/MTApi/Authenticate", content);
 
                     //This will wait untill the response gets to convert to string into json format.
                     result.Wait();
@@ -73,7 +73,7 @@ namespace TollXpertICD2._4Service.Logic
 
             string key = EncryptData(clientKey, _publicKey);
 
-            var client = new RestClient("http://trip-api.example/api/EntryTxnFrom");
+            var client = new RestClient("https://trip-api.example/api/EntryTxnFrom");
             client.Timeout = -1;
             var request = new RestRequest(Method.POST);
 

@@ -98,12 +98,24 @@ namespace TollXpertICD2._4Service.Tests
         }
 
         [Theory]
-        [InlineData(1)]
-        [InlineData(2)]
-        public void File_that_does_not_decrypt_stays_and_loads_nothing(int gpgIntegType)
+        [InlineData(1, false)]
+        [InlineData(2, false)]
+        [InlineData(1, true)]
+        public void File_that_does_not_decrypt_stays_and_loads_nothing(int gpgIntegType, bool truncated)
         {
             string drive = StartClean("--GpgIntegType=" + gpgIntegType);
-            File.WriteAllText(Path.Combine(FastagBank.BlacklistFilepath, "PLAZA01_BL_DIFF_BAD.csv.gpg"), "not an OpenPGP message");
+            string bad = Path.Combine(FastagBank.BlacklistFilepath, "PLAZA01_BL_DIFF_BAD.csv.gpg");
+            File.WriteAllText(bad, "not an OpenPGP message");
+            if (truncated)
+            {
+                // Uncompressed, so the first half decrypts to lines of tags before the data ends.
+                string plain = PutFile(Path.GetTempPath(), "PLAZA01_BL_DIFF_BAD.csv", false,
+                    Enumerable.Range(1, 2000).Select(i => "TAG" + i.ToString("D6") + ",B," + Now + ",01").Prepend("HEADER").Append("TRAILER,2000").ToArray());
+                Gpg("--batch", "--yes", "--compress-algo", "none", "-e", "-r", BankKey, "-o", bad, plain);
+                File.Delete(plain);
+                byte[] encrypted = File.ReadAllBytes(bad);
+                File.WriteAllBytes(bad, encrypted.Take(encrypted.Length / 2).ToArray());
+            }
 
             BlacklistProcessing.VerifyBlacklistFile(new NeonSftp());
             BlacklistProcessing.UpdateDiffFile();
@@ -113,6 +125,43 @@ namespace TollXpertICD2._4Service.Tests
             Assert.Empty(Names(FastagBank.DecryptFinalblacklistFilePath));
             Assert.Equal(0, Convert.ToInt32(Query("select count(*) from ihmclblacklisttagd;").Rows[0][0]));
             Assert.Contains("File not decrypted, left for the next pass.", Logs(drive));
+        }
+
+        [Fact]
+        public void Downloads_replace_a_longer_local_copy_and_pass_over_subfolders()
+        {
+            StartClean();
+            // A key with a passphrase takes the blacklist and discount downloads through their
+            // password and key branch.
+            FastagBank.SshPrivateKeyPath = FastagBank.BlacklistFilepath + "/../sftp_key";
+            FastagBank.SshPrivateKeyPassphrase = "KeyPhrase";
+            var keygen = System.Diagnostics.Process.Start("ssh-keygen", new[] { "-q", "-m", "PEM", "-t", "rsa", "-N", "KeyPhrase", "-f", FastagBank.SshPrivateKeyPath });
+            keygen.WaitForExit();
+            string folder = Directory.CreateDirectory(Path.Combine(ConfigHelper.Config.SftpReconciliationPath, "PLAZA01_RECON_FOLDER")).FullName;
+            try
+            {
+                var downloads = new (string Remote, string Local, string Name, Action Download)[]
+                {
+                    (ConfigHelper.Config.SftpBlacklistPath, FastagBank.BlacklistFilepath, "PLAZA01_BL_DIFF_0002.csv.gpg", () => new NeonSftp().DownloadBlacklist()),
+                    (ConfigHelper.Config.SftpDiscountPath, FastagBank.DiscountFilePath, "PLAZA01_DISC_0002.csv.gpg", () => new NeonSftp().DownloadDiscountFile()),
+                    (ConfigHelper.Config.SftpReconciliationPath, FastagBank.ReconFilePath, "PLAZA01_RECON_0003.csv", () => new NeonSftp().DownloadReconciliation()),
+                };
+                foreach (var download in downloads)
+                {
+                    PutFile(download.Local, download.Name, false, "an older and longer copy of the same file");
+                    PutFile(download.Remote, download.Name, false, "new");
+
+                    download.Download();
+
+                    Assert.Equal(new[] { download.Name }, Names(download.Local));
+                    Assert.Equal("new\n", File.ReadAllText(Path.Combine(download.Local, download.Name)));
+                    Assert.Empty(Names(download.Remote));
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder);
+            }
         }
 
         [Fact]

@@ -10,6 +10,7 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using TollXpertICD2._4Service;
@@ -43,9 +44,27 @@ namespace TollXpertICD2._4Service.Tests
         /// </summary>
         public static string Start(params string[] settings)
         {
+            return StartWorker(AppContext.BaseDirectory, JobsOff, settings).Drive;
+        }
+
+        /// <summary>
+        /// Start with the key left out of appsettings.json and of the jobs switched off; returns
+        /// the Drive and the started Worker.
+        /// </summary>
+        public static (string Drive, Worker Worker) StartWithout(string key, params string[] settings)
+        {
+            string contentRoot = Directory.CreateTempSubdirectory("tollxpert-settings").FullName;
+            var json = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "appsettings.json"))).AsObject();
+            json.Remove(key);
+            File.WriteAllText(Path.Combine(contentRoot, "appsettings.json"), json.ToJsonString());
+            return StartWorker(contentRoot, JobsOff.Where(job => !job.StartsWith("--" + key + "=")), settings);
+        }
+
+        private static (string Drive, Worker Worker) StartWorker(string contentRoot, IEnumerable<string> jobsOff, string[] settings)
+        {
             string drive = Path.Combine(Path.GetTempPath(), "tollxpert-tests", Guid.NewGuid().ToString("N")) + "/";
-            var args = new List<string> { "--contentRoot=" + AppContext.BaseDirectory, "--Drive=" + drive, "--TransactionImagePath=" + drive + "LaneImages/" };
-            args.AddRange(JobsOff);
+            var args = new List<string> { "--contentRoot=" + contentRoot, "--Drive=" + drive, "--TransactionImagePath=" + drive + "LaneImages/" };
+            args.AddRange(jobsOff);
             args.AddRange(settings);
             using (IHost host = Program.CreateHostBuilder(args.ToArray()).Build())
             {
@@ -53,8 +72,8 @@ namespace TollXpertICD2._4Service.Tests
                 Worker worker = host.Services.GetServices<IHostedService>().OfType<Worker>().Single();
                 Assert.True(worker.ExecuteTask.Wait(TimeSpan.FromSeconds(60)), "the start did not finish");
                 host.StopAsync().Wait();
+                return (drive, worker);
             }
-            return drive;
         }
 
         /// <summary>

@@ -66,14 +66,33 @@ namespace TollXpertICD2._4Service.Tests
         }
 
         [Fact]
+        public void Violation_rows_sharing_a_front_image_name_still_make_a_whole_recorded_file()
+        {
+            StartClean("--GpgIntegType=1");
+            string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            string image = "XX011" + DateTime.Now.ToString("ddMMyy") + "1015300";
+            InsertLaneTransaction(2612180301, time, image + "F.jpg", image + "R.jpg");
+            InsertLaneTransaction(2612180302, time, image + "F.jpg", image + "R.jpg");
+
+            PacketProcessing.DataTransfer();
+            PacketProcessing.CreateTransactionPackets();
+
+            string[] toll = File.ReadAllLines(Directory.GetFiles(FastagBank.TranFilePath + "/" + DateTime.Now.ToString("dd-MM-yyyy"), "*.tol").Single());
+            Assert.Equal("#TRAILER,0000000002", toll.Last());
+            Assert.Equal(2, Convert.ToInt32(Query("select count(*) from fasttagtransactionupload where IsTagTfd=1;").Rows[0][0]));
+            Assert.Single(Names(FastagBank.TranencFilePath));
+        }
+
+        [Fact]
         public void Qct_files_hold_only_rows_stored_as_done_and_are_uploaded()
         {
             StartClean();
-            InsertLaneTransaction(2612180201, "2026-12-18 10:00:00.123");
-            InsertLaneTransaction(2612180202, "2026-12-18 10:00:00.123");
-            InsertLaneTransaction(2612180203, "2026-12-18 10:05:00.456");
+            InsertLaneTransaction(201, "2026-12-18 10:00:00.123");
+            InsertLaneTransaction(202, "2026-12-18 10:00:00.123");
+            InsertLaneTransaction(203, "2026-12-18 10:05:00.456");
 
             PacketProcessing.CreateQCTPackets(1);
+            Assert.False(PacketProcessing.IsPacketInProcess);
             Thread.Sleep(1100);
             PacketProcessing.CreateQCTPackets(2);
 
@@ -86,7 +105,7 @@ namespace TollXpertICD2._4Service.Tests
                 var xml = new DataSet();
                 xml.ReadXml(Path.Combine(FastagBank.TranencFilePath, file));
                 Assert.Equal(new[] { "TDateTime", "LaneTransactionNumber", "TXN_NO" }, xml.Tables["LANE_TXN"].Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-                Assert.Equal(new[] { "2612180201|030101LMI202612181000001230", "2612180203|030101LMI202612181005004560" },
+                Assert.Equal(new[] { "201|030101LMI202612181000001230", "203|030101LMI202612181005004560" },
                     xml.Tables["LANE_TXN"].Rows.Cast<DataRow>().Select(r => r["LaneTransactionNumber"] + "|" + r["TXN_NO"]));
             }
 

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using TollXpertICD2._4Service.Helper;
 using TollXpertICD2._4Service.Logic;
@@ -50,6 +51,17 @@ namespace TollXpertICD2._4Service.Tests
         }
 
         [Fact]
+        public void Missing_job_key_turns_that_job_off_and_the_later_jobs_still_start()
+        {
+            // QCTDataSynch 4 starts a thread that builds and uploads nothing.
+            var (drive, worker) = StartWithout("TransactionPacket", "--QCTDataSynch=4", "--IsUploadFile=0");
+
+            Assert.DoesNotContain("(ExecuteAsync)", Logs(drive));
+            var qct = (Thread)typeof(Worker).GetField("thReconPacket", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(worker);
+            Assert.True(qct.IsAlive);
+        }
+
+        [Fact]
         public void Sftp_call_with_monitor_and_forced_disconnect_leaves_its_row_idle_with_times_stamped()
         {
             string drive = StartClean("--IsSftpMonitor=1", "--IsSftpDiscFocefully=1");
@@ -71,6 +83,14 @@ namespace TollXpertICD2._4Service.Tests
             Assert.Equal(0, Convert.ToInt32(row["issftconnect"]) + Convert.ToInt32(row["issftpprocess"]) + Convert.ToInt32(row["issftdisconnect"]));
             Assert.NotEqual(DBNull.Value, row["sftdisconnecttime"]);
             Assert.Contains("DownloadReconciliation(SftpAddress=127.0.0.1", Logs(drive));
+
+            // So is a server whose host key is not the bank row's FingPrintKey.
+            FastagBank.SftpPwd = Convert.ToString(Query("select SftpPwd from mfastagbank;").Rows[0][0]);
+            FastagBank.FingPrintKey = "SHA256:" + new string('A', 43);
+            PutFile(ConfigHelper.Config.SftpReconciliationPath, "PLAZA01_RECON_HOSTKEY.csv", false, "H", "line", "T");
+            Assert.False(new NeonSftp().DownloadReconciliation());
+            Assert.Equal(new[] { "PLAZA01_RECON_HOSTKEY.csv" }, Names(ConfigHelper.Config.SftpReconciliationPath));
+            Assert.Contains("Host key could not be verified.", Logs(drive));
         }
     }
 }
