@@ -53,7 +53,6 @@ namespace TollXpertICD2._4Service.Logic
 
                     using (var SftpClient = new SftpClient(connectionInfo))
                     {
-                        // Refuses a server whose host key is not the bank's.
                         SftpClient.HostKeyReceived += CheckHostKey;
                         try
                         {
@@ -109,7 +108,6 @@ namespace TollXpertICD2._4Service.Logic
                     // according to IsSftpDiscFocefully.
                     using (var SftpClient = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                     {
-                        // Refuses a server whose host key is not the bank's.
                         SftpClient.HostKeyReceived += CheckHostKey;
                         try
                         {
@@ -178,7 +176,6 @@ namespace TollXpertICD2._4Service.Logic
                 string SftpFilepath = ConfigHelper.Config.SftpBlacklistPath;
                 using (var SftpClient = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
-                    // Refuses a server whose host key is not the bank's.
                     SftpClient.HostKeyReceived += CheckHostKey;
                     try
                     {
@@ -241,7 +238,6 @@ namespace TollXpertICD2._4Service.Logic
                 string SftpFilepath = ConfigHelper.Config.SftpReconciliationPath;
                 using (var SftpClient = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
-                    // Refuses a server whose host key is not the bank's.
                     SftpClient.HostKeyReceived += CheckHostKey;
                     try
                     {
@@ -316,7 +312,6 @@ namespace TollXpertICD2._4Service.Logic
                 string SftpFilepath = ConfigHelper.Config.SftpFileAckPath;
                 using (var SftpClient = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
-                    // Refuses a server whose host key is not the bank's.
                     SftpClient.HostKeyReceived += CheckHostKey;
                     try
                     {
@@ -385,7 +380,6 @@ namespace TollXpertICD2._4Service.Logic
             {
                 using (var SftpClient = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
-                    // Refuses a server whose host key is not the bank's.
                     SftpClient.HostKeyReceived += CheckHostKey;
                     try
                     {
@@ -455,7 +449,6 @@ namespace TollXpertICD2._4Service.Logic
             {
                 using (var SftpClient = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
-                    // Refuses a server whose host key is not the bank's.
                     SftpClient.HostKeyReceived += CheckHostKey;
                     try
                     {

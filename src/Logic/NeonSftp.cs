@@ -3,7 +3,8 @@
  * entries into local folders and delete each remote copy once it has been written. Two delete
  * methods remove remote entries, and two upload methods push either a whole local folder or a
  * single file. Every method opens its own SftpClient from the FastagBank connection settings and
- * the ConfigHelper.Config directories, so calls share no connection and can come in any order.
+ * the ConfigHelper.Config directories, so calls share no connection and can come in any order,
+ * and every client trusts the server only when its host key matches FastagBank.FingPrintKey.
  * When IsSftpMonitor is 1, each method moves its own sftpmonitorconfig row, picked by a fixed
  * MonitoringID, through connect, process and disconnect flags. Every error is logged and
  * swallowed, so callers see failure only as a false return or as files left where they were.
@@ -69,7 +70,6 @@ namespace TollXpertICD2._4Service.Logic
                     });
                     using (var sftp = new SftpClient(connectionInfo))
                     {
-                        // Refuses a server whose host key is not the bank's.
                         sftp.HostKeyReceived += CheckHostKey;
                         try
                         {
@@ -199,7 +199,6 @@ namespace TollXpertICD2._4Service.Logic
                     // the removal of an old local copy.
                     using (var sftp = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                     {
-                        // Refuses a server whose host key is not the bank's.
                         sftp.HostKeyReceived += CheckHostKey;
                         try
                         {
@@ -325,7 +324,6 @@ namespace TollXpertICD2._4Service.Logic
                 // the two key-aware download methods.
                 using (var sftp = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
-                    // Refuses a server whose host key is not the bank's.
                     sftp.HostKeyReceived += CheckHostKey;
                     try
                     {
@@ -423,7 +421,6 @@ namespace TollXpertICD2._4Service.Logic
                     });
                     using (var sftp = new SftpClient(connectionInfo))
                     {
-                        // Refuses a server whose host key is not the bank's.
                         sftp.HostKeyReceived += CheckHostKey;
                         try
                         {
@@ -502,7 +499,6 @@ namespace TollXpertICD2._4Service.Logic
                 {
                     using (var sftp = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                     {
-                        // Refuses a server whose host key is not the bank's.
                         sftp.HostKeyReceived += CheckHostKey;
                         try
                         {
@@ -626,7 +622,6 @@ namespace TollXpertICD2._4Service.Logic
                 string sftpBlacklistPath = ConfigHelper.Config.SftpReconciliationPath;
                 using (var sftp = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
-                    // Refuses a server whose host key is not the bank's.
                     sftp.HostKeyReceived += CheckHostKey;
                     try
                     {
@@ -732,7 +727,6 @@ namespace TollXpertICD2._4Service.Logic
                 string sftpBlacklistPath = ConfigHelper.Config.SftpFileAckPath;
                 using (var sftp = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
-                    // Refuses a server whose host key is not the bank's.
                     sftp.HostKeyReceived += CheckHostKey;
                     try
                     {
@@ -829,7 +823,6 @@ namespace TollXpertICD2._4Service.Logic
             {
                 using (var sftp = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
-                    // Refuses a server whose host key is not the bank's.
                     sftp.HostKeyReceived += CheckHostKey;
                     try
                     {
@@ -931,7 +924,6 @@ namespace TollXpertICD2._4Service.Logic
             {
                 using (var sftp = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
-                    // Refuses a server whose host key is not the bank's.
                     sftp.HostKeyReceived += CheckHostKey;
                     try
                     {
