@@ -109,8 +109,8 @@ namespace TollXpertICD2._4Service.Tests
             if (truncated)
             {
                 // Uncompressed, so the first half decrypts to lines of tags before the data ends.
-                string plain = PutFile(Path.GetTempPath(), "PLAZA01_BL_DIFF_BAD.csv", false,
-                    Enumerable.Range(1, 2000).Select(i => "TAG" + i.ToString("D6") + ",B," + Now + ",01").Prepend("HEADER").Append("TRAILER,2000").ToArray());
+                string plain = Path.Combine(Path.GetTempPath(), "PLAZA01_BL_DIFF_BAD.csv");
+                File.WriteAllLines(plain, Enumerable.Range(1, 2000).Select(i => "TAG" + i.ToString("D6") + ",B," + Now + ",01").Prepend("HEADER").Append("TRAILER,2000"));
                 Gpg("--batch", "--yes", "--compress-algo", "none", "-e", "-r", BankKey, "-o", bad, plain);
                 File.Delete(plain);
                 byte[] encrypted = File.ReadAllBytes(bad);
