@@ -43,7 +43,7 @@ namespace TollXpertICD2._4Service
         /// True only while BlacklistInit is inside UpdateInitFile; it is reset on success and on
         /// exception.
         /// </summary>
-        private bool IsBlackListInit = false;
+        private bool IsBlacklistInitInProcess = false;
 
         protected override async Task ExecuteAsync(CancellationToken stoppingToken)
         {
@@ -247,16 +247,16 @@ namespace TollXpertICD2._4Service
                 {
                     if (BlacklistProcessing.DiscountdtInit < System.DateTime.Now)
                     {
-                        IsBlackListInit = true;
+                        IsBlacklistInitInProcess = true;
                         BlacklistProcessing.UpdateInitFile();
                         iBlacklistWaitTime = 0;
-                        IsBlackListInit = false;
+                        IsBlacklistInitInProcess = false;
                     }
 
                 }
                 catch (Exception ex)
                 {
-                    IsBlackListInit = false;
+                    IsBlacklistInitInProcess = false;
                     Common.WriteLog("BlacklistInit(thread method) " + ex.ToString(), false, 8);
                 }
 
@@ -274,17 +274,17 @@ namespace TollXpertICD2._4Service
 
             NeonSftp objNeonSftp = new NeonSftp();
             // Starts at 3 so the first pass downloads at once.
-            int iBlacklistWaitTime = 3;
+            int iDiscountWaitTime = 3;
             while (true)
             {
                 try
                 {
 
-                    Common.WriteLog("Discount Download wait minute = " + iBlacklistWaitTime.ToString(), true, 9);
-                    if (iBlacklistWaitTime >= 3)
+                    Common.WriteLog("Discount Download wait minute = " + iDiscountWaitTime.ToString(), true, 9);
+                    if (iDiscountWaitTime >= 3)
                     {
                             Common.WriteLog("Going to Download discount file ", true, 9);
-                            iBlacklistWaitTime = 0;
+                            iDiscountWaitTime = 0;
                             objNeonSftp.DownloadDiscountFile();
                             Thread.Sleep(3000);
                             BlacklistProcessing.VerifyDiscountFile(objNeonSftp);
@@ -300,7 +300,7 @@ namespace TollXpertICD2._4Service
                     Common.WriteLog("DownloadDiscountFile(thread method) " + ex.ToString(), false, 9);
                 }
                 Thread.Sleep(TimeSpan.FromMinutes(1));
-                iBlacklistWaitTime++;
+                iDiscountWaitTime++;
             }
         }
 
@@ -311,7 +311,7 @@ namespace TollXpertICD2._4Service
         public void ReconPacket()
         {
             NeonSftp objNeonSftp = new NeonSftp();
-            int iBlacklistWaitTime = 20, iClearFile = 5;
+            int iReconWaitTime = 20, iClearFile = 5;
 
             while (true)
             {
@@ -319,7 +319,7 @@ namespace TollXpertICD2._4Service
                 {
                     // The counter resets only when a download is attempted, so outside the
                     // configured hour it keeps rising and the hour check repeats every minute.
-                    if (iBlacklistWaitTime >= 20)
+                    if (iReconWaitTime >= 20)
                     {
                         // ReconTime is an hour of the day and 0 means any hour, so midnight cannot
                         // be chosen alone. With ReconTime 14 and failing downloads, attempts come
@@ -327,7 +327,7 @@ namespace TollXpertICD2._4Service
                         // minutes all day.
                         if (DateTime.Now.Hour == ConfigHelper.Config.ReconTime || ConfigHelper.Config.ReconTime == 0)
                         {
-                            iBlacklistWaitTime = 0;
+                            iReconWaitTime = 0;
                             Common.WriteLog("Going to Download Reconciliation file ", true, 4);
 
 
@@ -359,7 +359,7 @@ namespace TollXpertICD2._4Service
                 }
                 // The one-minute sleep is outside the try, so this loop waits even after an
                 // exception.
-                iBlacklistWaitTime++;
+                iReconWaitTime++;
                 iClearFile++;
                 Thread.Sleep(TimeSpan.FromMinutes(1));
             }

@@ -727,7 +727,7 @@ namespace TollXpertICD2._4Service.Helper
         /// </summary>
         public static DataSet GetDataTableByProcedure(Dictionary<string, string> prams, string ProcedureName, int type = 0)
         {
-            DataSet dt = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
                 using (MySqlConnection conn = new MySqlConnection(ConfigHelper.Config.ServerConString))
@@ -745,7 +745,7 @@ namespace TollXpertICD2._4Service.Helper
 
                         using (MySqlDataAdapter sda = new MySqlDataAdapter(cmd))
                         {
-                            sda.Fill(dt);
+                            sda.Fill(ds);
                         }
                     }
                 }
@@ -754,7 +754,7 @@ namespace TollXpertICD2._4Service.Helper
             {
                 Common.WriteLog("GetDataTable(Proc Name(" + ProcedureName + ")) Error=" + ex.ToString(), false, type);
             }
-            return dt;
+            return ds;
         }
         /// <summary>
         /// Runs a stored procedure without reading results and returns the row count from

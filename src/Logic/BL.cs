@@ -39,7 +39,7 @@ namespace TollXpertICD2._4Service.Logic
         /// </summary>
         public static DataSet GetDataTableByProcedure(Dictionary<string, string> prams, string ProcedureName, int type = 0)
         {
-            DataSet dt = new DataSet();
+            DataSet ds = new DataSet();
 
 
             try
@@ -49,7 +49,7 @@ namespace TollXpertICD2._4Service.Logic
                     case ConfigHelper.DbConnectionType.SqlServer:
                         break;
                     case ConfigHelper.DbConnectionType.MySql:
-                        dt = MySqlHelperDAL.GetDataTableByProcedure(prams, ProcedureName, type);
+                        ds = MySqlHelperDAL.GetDataTableByProcedure(prams, ProcedureName, type);
                         break;
                     default:
                         break;
@@ -59,7 +59,7 @@ namespace TollXpertICD2._4Service.Logic
             {
 
             }
-            return dt;
+            return ds;
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace TollXpertICD2._4Service.Logic
         /// </summary>
         public static int ExecuteProcedure(Dictionary<string, string> prams, string ProcedureName, int type = 0)
         {
-            int dt = 0;
+            int result = 0;
 
 
             try
@@ -78,7 +78,7 @@ namespace TollXpertICD2._4Service.Logic
                     case ConfigHelper.DbConnectionType.SqlServer:
                         break;
                     case ConfigHelper.DbConnectionType.MySql:
-                        dt = MySqlHelperDAL.ExecuteProcedure(prams, ProcedureName, type);
+                        result = MySqlHelperDAL.ExecuteProcedure(prams, ProcedureName, type);
                         break;
                     default:
                         break;
@@ -88,7 +88,7 @@ namespace TollXpertICD2._4Service.Logic
             {
 
             }
-            return dt;
+            return result;
         }
 
         /// <summary>

@@ -404,7 +404,7 @@ namespace TollXpertICD2._4Service.Logic
             {
                 // Despite its name, this variable holds the discount directory, and every listing
                 // below reads from it.
-                string sftpBlacklistPath = ConfigHelper.Config.SftpDiscountPath;
+                string sftpDiscountPath = ConfigHelper.Config.SftpDiscountPath;
 
               
                 // Uses the same passphrase-length rule as the blacklist download. A passphrase
@@ -433,7 +433,7 @@ namespace TollXpertICD2._4Service.Logic
                             {
                                 BL.ExecuteIUQuery("update sftpmonitorconfig set issftconnect=0,issftpprocess=1,sftpprocesstime='" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "' where MonitoringID=8;", 2);
                             }
-                            var files = sftp.ListDirectory(sftpBlacklistPath);
+                            var files = sftp.ListDirectory(sftpDiscountPath);
                             string destinationPath = string.Empty;
 
                             foreach (var file in files)
@@ -512,7 +512,7 @@ namespace TollXpertICD2._4Service.Logic
                                 BL.ExecuteIUQuery("update sftpmonitorconfig set issftconnect=0,issftpprocess=1,sftpprocesstime='" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "' where MonitoringID=8;", 9);
                             }
 
-                            var files = sftp.ListDirectory(sftpBlacklistPath);
+                            var files = sftp.ListDirectory(sftpDiscountPath);
                             string destinationPath = string.Empty;
 
                             foreach (var file in files)
@@ -610,7 +610,7 @@ namespace TollXpertICD2._4Service.Logic
         {
             // Starts false and only ever becomes true. A later exception does not reset it, so
             // true can come back from a run that stopped partway through.
-            bool flag = false;
+            bool isDownloaded = false;
             try
             {
                 // Creates the local folder on first use, so File.Create below does not fail
@@ -619,7 +619,7 @@ namespace TollXpertICD2._4Service.Logic
                 {
                     Common.CreateDirectory(FastagBank.ReconFilePath);
                 }
-                string sftpBlacklistPath = ConfigHelper.Config.SftpReconciliationPath;
+                string sftpReconciliationPath = ConfigHelper.Config.SftpReconciliationPath;
                 using (var sftp = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
                     sftp.HostKeyReceived += CheckHostKey;
@@ -634,7 +634,7 @@ namespace TollXpertICD2._4Service.Logic
                         {
                             BL.ExecuteIUQuery("update sftpmonitorconfig set issftconnect=0,issftpprocess=1,sftpprocesstime='" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "' where MonitoringID=3;", 2);
                         }
-                        var files = sftp.ListDirectory(sftpBlacklistPath);
+                        var files = sftp.ListDirectory(sftpReconciliationPath);
                         string destinationPath = string.Empty;
 
                         foreach (var file in files)
@@ -662,7 +662,7 @@ namespace TollXpertICD2._4Service.Logic
                                         // Set only after a local file exists and its remote copy
                                         // has been deleted. An empty listing, or one where every
                                         // name is ten characters or fewer, returns false.
-                                        flag = true;
+                                        isDownloaded = true;
                                     }
                                 }
                             }
@@ -713,7 +713,7 @@ namespace TollXpertICD2._4Service.Logic
 
             // Returns after every catch and finally block has run. A connection failure and an
             // empty directory both give false.
-            return flag;
+            return isDownloaded;
         }
         /// <summary>
         /// Deletes every entry with a name longer than ten characters from the remote file
@@ -724,7 +724,7 @@ namespace TollXpertICD2._4Service.Logic
         {
             try
             {
-                string sftpBlacklistPath = ConfigHelper.Config.SftpFileAckPath;
+                string sftpFileAckPath = ConfigHelper.Config.SftpFileAckPath;
                 using (var sftp = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
                 {
                     sftp.HostKeyReceived += CheckHostKey;
@@ -741,7 +741,7 @@ namespace TollXpertICD2._4Service.Logic
                         }
                         // Listed first. An exception while deleting here skips the whole image
                         // directory below, because both loops share one try block.
-                        var files = sftp.ListDirectory(sftpBlacklistPath);
+                        var files = sftp.ListDirectory(sftpFileAckPath);
                         foreach (var file in files)
                         {
                             // The same length rule as the reconciliation download keeps "." and
@@ -818,7 +818,7 @@ namespace TollXpertICD2._4Service.Logic
         /// </summary>
         public bool UploadFile(string SourcePath, string remoteDirectory)
         {
-            bool flag = false;
+            bool isUploaded = false;
             try
             {
                 using (var sftp = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
@@ -866,7 +866,7 @@ namespace TollXpertICD2._4Service.Logic
                                 // Set after each successful upload and delete. If the second of
                                 // three files fails, the first is already gone locally, the rest
                                 // stay for the next call, and the method returns true.
-                                flag = true;
+                                isUploaded = true;
                             }
                         }
                         if (ConfigHelper.Config.IsSftpMonitor.Equals(1))
@@ -910,7 +910,7 @@ namespace TollXpertICD2._4Service.Logic
                 Common.WriteLog("UploadFile() error=" + e.ToString(), false, 1);
             }
 
-            return flag;
+            return isUploaded;
         }
         /// <summary>
         /// Uploads one local file into the configured remote transactions directory and confirms
@@ -919,7 +919,7 @@ namespace TollXpertICD2._4Service.Logic
         /// </summary>
         public bool UploadFile(string SourcePath)
         {
-            bool flag = false;
+            bool isUploaded = false;
             try
             {
                 using (var sftp = new SftpClient(FastagBank.SftpAddress, FastagBank.PortNo, FastagBank.SftpUserName, FastagBank.SftpPwd))
@@ -948,11 +948,11 @@ namespace TollXpertICD2._4Service.Logic
                             sftp.UploadFile(fs, destinationPath, true);
                             Thread.Sleep(1000);
                             // Checks for the remote path one second after the upload. A missing
-                            // path is logged and leaves flag false, while a transfer that throws
-                            // skips the check entirely and goes to the catch.
+                            // path is logged and leaves isUploaded false, while a transfer that
+                            // throws skips the check entirely and goes to the catch.
                             if (sftp.Exists(destinationPath))
                             {
-                                flag = true;
+                                isUploaded = true;
                                 Common.WriteLog("File Name=" + SourcePath + " Uploaded Sucessfully.", true, 1);
                             }
                             else
@@ -1004,7 +1004,7 @@ namespace TollXpertICD2._4Service.Logic
 
             // True only after a confirmed remote copy. A missing SourcePath, a failed connection
             // or a failed check all give false, and the local file stays where it was.
-            return flag;
+            return isUploaded;
         }
     }
 }

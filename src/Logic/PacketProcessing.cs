@@ -458,11 +458,11 @@ namespace TollXpertICD2._4Service.Logic
                 IsFile = false;
                 // Matches any file whose name contains the image name, searching all subfolders.
                 // Every match is copied, not only the first.
-                string[] folders = System.IO.Directory.GetFiles(Root, "*" + FRImage + "*", System.IO.SearchOption.AllDirectories);
-                if (folders.Length > 0)
+                string[] imageFiles = System.IO.Directory.GetFiles(Root, "*" + FRImage + "*", System.IO.SearchOption.AllDirectories);
+                if (imageFiles.Length > 0)
                 {
                     IsFile = true;
-                    foreach (string file in folders)
+                    foreach (string file in imageFiles)
                     {
                         /*FILE CPOY*/
                         FileInfo objFInfo = new FileInfo(file.ToString());
@@ -489,11 +489,11 @@ namespace TollXpertICD2._4Service.Logic
                 IsFile = false;
                 // The rear image is searched under the same root, so front and rear images must
                 // sit in the same shift folder.
-                folders = System.IO.Directory.GetFiles(Root, "*" + RRImage + "*", System.IO.SearchOption.AllDirectories);
-                if (folders.Length > 0)
+                imageFiles = System.IO.Directory.GetFiles(Root, "*" + RRImage + "*", System.IO.SearchOption.AllDirectories);
+                if (imageFiles.Length > 0)
                 {
                     IsFile = true;
-                    foreach (string file in folders)
+                    foreach (string file in imageFiles)
                     {
                         /*FILE CPOY*/
                         FileInfo objFInfo = new FileInfo(file.ToString());
@@ -552,11 +552,11 @@ namespace TollXpertICD2._4Service.Logic
                 }
 
                 IsFile = false;
-                string[] folders = System.IO.Directory.GetFiles(Root, "*" + FRImage + "*", System.IO.SearchOption.AllDirectories);
-                if (folders.Length > 0)
+                string[] imageFiles = System.IO.Directory.GetFiles(Root, "*" + FRImage + "*", System.IO.SearchOption.AllDirectories);
+                if (imageFiles.Length > 0)
                 {
                     IsFile = true;
-                    foreach (string file in folders)
+                    foreach (string file in imageFiles)
                     {
                         /*FILE CPOY*/
                         FileInfo objFInfo = new FileInfo(file.ToString());
@@ -583,11 +583,11 @@ namespace TollXpertICD2._4Service.Logic
                 // layout. This folder isn't checked first; if it is missing, GetFiles throws and
                 // the catch logs the error after the front images were already copied.
                 Root = ConfigHelper.Config.TransactionImagePath + FastagBank.ProjectName + "/" + FastagBank.PlazaName + "/" + Config.ICSImage + "/" + year + "/" + month + "/" + TransDate + "/Lane" + LaneDir + "/Shift(" + ShiftDir + ")";
-                folders = System.IO.Directory.GetFiles(Root, "*" + RRImage + "*", System.IO.SearchOption.AllDirectories);
-                if (folders.Length > 0)
+                imageFiles = System.IO.Directory.GetFiles(Root, "*" + RRImage + "*", System.IO.SearchOption.AllDirectories);
+                if (imageFiles.Length > 0)
                 {
                     IsFile = true;
-                    foreach (string file in folders)
+                    foreach (string file in imageFiles)
                     {
                         /*FILE CPOY*/
                         FileInfo objFInfo = new FileInfo(file.ToString());
@@ -813,13 +813,13 @@ namespace TollXpertICD2._4Service.Logic
                 dictParm.Add("TransactionNumber", "0");
                 DataTable dtParkingTransactions = new DataTable();
 
-                DataSet dsParking = BL.GetDataTableByProcedure(dictParm, "USP_QCT_Transaction_Get");
+                DataSet dsLaneTransactions = BL.GetDataTableByProcedure(dictParm, "USP_QCT_Transaction_Get");
 
-                if (dsParking != null && dsParking.Tables.Count > 0 && dsParking.Tables[0].Rows.Count > 0)
+                if (dsLaneTransactions != null && dsLaneTransactions.Tables.Count > 0 && dsLaneTransactions.Tables[0].Rows.Count > 0)
                 {
                     string LaneTransactions = "";
-                    dsParking.Tables[0].TableName = "LANE_TXN";
-                    foreach (DataRow item in dsParking.Tables[0].Rows)
+                    dsLaneTransactions.Tables[0].TableName = "LANE_TXN";
+                    foreach (DataRow item in dsLaneTransactions.Tables[0].Rows)
                     {
                         // TXN_NO is "03" + TP_ID + LANE_ID + L or R + "MI" + the transaction time
                         // as yyyyMMddHHmmssffff. LaneDirectionID "1" gives L and any other value
@@ -858,27 +858,27 @@ namespace TollXpertICD2._4Service.Logic
                     {
                         // Keeps only the rows the procedure confirmed, by filtering the original
                         // table with an IN list of their lane transaction numbers.
-                        DataRow[] rows = dsParking.Tables[0].Select(" LaneTransactionNumber in (" + LaneTransactions.ToString().Substring(1) + ")");
+                        DataRow[] rows = dsLaneTransactions.Tables[0].Select(" LaneTransactionNumber in (" + LaneTransactions.ToString().Substring(1) + ")");
                         if (rows.Length > 0)
                         {
                             DataTable dt = new DataTable();
                             dt = rows.CopyToDataTable();
-                            dsParking.Tables.Clear();
-                            dsParking.Tables.Add(dt);
-                            dsParking.Tables[0].TableName = "LANE_TXN";
+                            dsLaneTransactions.Tables.Clear();
+                            dsLaneTransactions.Tables.Add(dt);
+                            dsLaneTransactions.Tables[0].TableName = "LANE_TXN";
                             // Removes the first three columns of the returned table, so they don't
                             // appear in the XML. The column order coming back from the procedure
                             // therefore decides what gets dropped.
-                            dsParking.Tables[0].Columns.RemoveAt(0);
-                            dsParking.Tables[0].AcceptChanges();
-                            dsParking.Tables[0].Columns.RemoveAt(0);
-                            dsParking.Tables[0].AcceptChanges();
-                            dsParking.Tables[0].Columns.RemoveAt(0);
-                            dsParking.Tables[0].AcceptChanges();
+                            dsLaneTransactions.Tables[0].Columns.RemoveAt(0);
+                            dsLaneTransactions.Tables[0].AcceptChanges();
+                            dsLaneTransactions.Tables[0].Columns.RemoveAt(0);
+                            dsLaneTransactions.Tables[0].AcceptChanges();
+                            dsLaneTransactions.Tables[0].Columns.RemoveAt(0);
+                            dsLaneTransactions.Tables[0].AcceptChanges();
                             // Writes the data set as XML, with each row as a LANE_TXN element. The
                             // file goes into the same staging folder that both upload methods
                             // scan.
-                            dsParking.WriteXml(FastagBank.TranencFilePath + Config.Seperator + TollTransactionFileName);
+                            dsLaneTransactions.WriteXml(FastagBank.TranencFilePath + Config.Seperator + TollTransactionFileName);
                             Common.WriteLog("Total Transaction Updated Successfully. Transaction Number = " + LaneTransactions.ToString().Substring(1), true, LogSeverity.Info);
 
 

@@ -71,13 +71,11 @@ namespace TollXpertICD2._4Service.Logic
 
                 FileInfo PrivateKeyPath = new FileInfo(FastagBank.PrivateKeypath);
                 EncryptionKeys decryptionKeys = new EncryptionKeys(PrivateKeyPath, FastagBank.PrivateKeypwd);
-                // Despite the variable names, the input here is the encrypted FileName and the
-                // output is DecryptFileName.
-                FileInfo unencryptedFileInfo = new FileInfo(FileName);
-                FileInfo encryptedFileInfo = new FileInfo(DecryptFileName);
+                FileInfo encryptedFileInfo = new FileInfo(FileName);
+                FileInfo decryptedFileInfo = new FileInfo(DecryptFileName);
 
                 PGP pgp = new PGP(decryptionKeys);
-                await pgp.DecryptFileAsync(unencryptedFileInfo, encryptedFileInfo);
+                await pgp.DecryptFileAsync(encryptedFileInfo, decryptedFileInfo);
 
                 Common.WriteLog($"Decrypt file successfully. FileName={FileName}", true, type);
                 return DecryptFileName;

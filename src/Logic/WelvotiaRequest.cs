@@ -185,9 +185,9 @@ namespace TollXpertICD2._4Service.Logic
 
                             if (dt.Rows.Count > 0)
                             {
-                                bool flag = BL.SaveOSIData(dt);
+                                bool isSaved = BL.SaveOSIData(dt);
 
-                                if (flag)
+                                if (isSaved)
                                 {
                                     Common.WriteLog("save osi data successfully. Total data =" + dt.Rows.Count.ToString(), true, 5);
 
