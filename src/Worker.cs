@@ -240,7 +240,6 @@ namespace TollXpertICD2._4Service
         /// </summary>
         public void BlacklistInit()
         {
-            int iBlacklistWaitTime = 5;
             while (true)
             {
                 try
@@ -249,7 +248,6 @@ namespace TollXpertICD2._4Service
                     {
                         IsBlacklistInitInProcess = true;
                         BlacklistProcessing.UpdateInitFile();
-                        iBlacklistWaitTime = 0;
                         IsBlacklistInitInProcess = false;
                     }
 

@@ -444,7 +444,7 @@ namespace TollXpertICD2._4Service.Helper
                                 dt.Rows.Add(dr);
 
                                 dr2 = dt2.NewRow();
-                                dr2["FasTagRHID"] = Convert.ToInt64(BLHID);
+                                dr2["FasTagRHID"] = BLHID;
                                 dr2["TagID"] = parts[0];
                                 // Status is turned into a flag: "A" or "a" gives "1", and any
                                 // other value gives "0".

@@ -206,7 +206,7 @@ inner join mfastagbank mf on p.PlazaID=mf.PlazaID;");
                     // from one row.
                     blnReturn = true;
                 }
-                DataTable dtDefFilePath = GetDataTableByQuery(";");
+                GetDataTableByQuery(";");
             }
             catch (Exception ex)
             {

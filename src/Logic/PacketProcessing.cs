@@ -49,7 +49,6 @@ namespace TollXpertICD2._4Service.Logic
                 Common.WriteLog("Goint to data transfer.", true, LogSeverity.Info);
                 Dictionary<string, string> keyValuePairs = new Dictionary<string, string>();
                 keyValuePairs.Add("TransactionNo", "1");
-                DataTable dataTable = new DataTable();
                 // The procedure is picked by the close-toll setting: "0" selects
                 // USP_Fastag_DataTransfer_IU, and any other value selects the _SI_ variant. Both
                 // get the same single TransactionNo parameter.
@@ -117,7 +116,6 @@ namespace TollXpertICD2._4Service.Logic
                     // The name is SftpFolderName_HeaderFileElement_yyyyMMdd_HHmmss.tol, taken from
                     // one captured timestamp so that the name, the header time and the database
                     // record agree.
-                    FilePath = string.Format("{0}_{1}_{2:yyyyMMdd}_{3:HHmmss}.tol", FastagBank.SftpFolderName, FastagBank.HeaderFileElement, dtIst, dtIst);
                     FilePath = FastagBank.TranFilePath + Config.Seperator + string.Format("{0}_{1}_{2:yyyyMMdd}_{3:HHmmss}.tol", FastagBank.SftpFolderName, FastagBank.HeaderFileElement, dtIst, dtIst);
 
                     onlyfileName = string.Format("{0}_{1}_{2:yyyyMMdd}_{3:HHmmss}.tol", FastagBank.SftpFolderName, FastagBank.HeaderFileElement, dtIst, dtIst);
@@ -359,11 +357,11 @@ namespace TollXpertICD2._4Service.Logic
                             // The first argument only decides which character offsets
                             // MoveViolationImage1 uses to parse the front image name. The raw
                             // front and rear names are the search terms.
-                            MoveViolationImage1(Convert.ToString(item.Key).Replace("F.jpg", ""), Convert.ToString(item.Key), Convert.ToString(item.Value));
+                            MoveViolationImage1(item.Key.Replace("F.jpg", ""), item.Key, item.Value);
                         }
                         else
                         {
-                            MoveViolationImageNH2(Convert.ToString(item.Key), Convert.ToString(item.Value));
+                            MoveViolationImageNH2(item.Key, item.Value);
                         }
                         // Waits one second between violations, so N violations add about N seconds
                         // to the run while the busy flag stays raised.
@@ -465,7 +463,7 @@ namespace TollXpertICD2._4Service.Logic
                     foreach (string file in imageFiles)
                     {
                         /*FILE CPOY*/
-                        FileInfo objFInfo = new FileInfo(file.ToString());
+                        FileInfo objFInfo = new FileInfo(file);
 
                         if (!Directory.Exists(FastagBank.LaneImageUnprocessFilepath))
                         {
@@ -496,7 +494,7 @@ namespace TollXpertICD2._4Service.Logic
                     foreach (string file in imageFiles)
                     {
                         /*FILE CPOY*/
-                        FileInfo objFInfo = new FileInfo(file.ToString());
+                        FileInfo objFInfo = new FileInfo(file);
 
                         if (!Directory.Exists(FastagBank.LaneImageUnprocessFilepath))
                         {
@@ -559,7 +557,7 @@ namespace TollXpertICD2._4Service.Logic
                     foreach (string file in imageFiles)
                     {
                         /*FILE CPOY*/
-                        FileInfo objFInfo = new FileInfo(file.ToString());
+                        FileInfo objFInfo = new FileInfo(file);
 
                         if (!Directory.Exists(FastagBank.LaneImageUnprocessFilepath))
                         {
@@ -590,7 +588,7 @@ namespace TollXpertICD2._4Service.Logic
                     foreach (string file in imageFiles)
                     {
                         /*FILE CPOY*/
-                        FileInfo objFInfo = new FileInfo(file.ToString());
+                        FileInfo objFInfo = new FileInfo(file);
 
                         if (!Directory.Exists(FastagBank.LaneImageUnprocessFilepath))
                         {
@@ -795,7 +793,6 @@ namespace TollXpertICD2._4Service.Logic
             IsPacketInProcess = true;
             try
             {
-                Dictionary<string, string> keyValuePairs = new Dictionary<string, string>();
                 //Create QCT folder if not available
                 Common.CreateDirectory(FastagBank.TranencFilePath);
 
@@ -811,8 +808,6 @@ namespace TollXpertICD2._4Service.Logic
                 dictParm.Add("OperationType", OperationType.ToString());
                 dictParm.Add("TXNNumber", "");
                 dictParm.Add("TransactionNumber", "0");
-                DataTable dtParkingTransactions = new DataTable();
-
                 DataSet dsLaneTransactions = BL.GetDataTableByProcedure(dictParm, "USP_QCT_Transaction_Get");
 
                 if (dsLaneTransactions != null && dsLaneTransactions.Tables.Count > 0 && dsLaneTransactions.Tables[0].Rows.Count > 0)
@@ -858,11 +853,10 @@ namespace TollXpertICD2._4Service.Logic
                     {
                         // Keeps only the rows the procedure confirmed, by filtering the original
                         // table with an IN list of their lane transaction numbers.
-                        DataRow[] rows = dsLaneTransactions.Tables[0].Select(" LaneTransactionNumber in (" + LaneTransactions.ToString().Substring(1) + ")");
+                        DataRow[] rows = dsLaneTransactions.Tables[0].Select(" LaneTransactionNumber in (" + LaneTransactions.Substring(1) + ")");
                         if (rows.Length > 0)
                         {
-                            DataTable dt = new DataTable();
-                            dt = rows.CopyToDataTable();
+                            DataTable dt = rows.CopyToDataTable();
                             dsLaneTransactions.Tables.Clear();
                             dsLaneTransactions.Tables.Add(dt);
                             dsLaneTransactions.Tables[0].TableName = "LANE_TXN";
@@ -879,7 +873,7 @@ namespace TollXpertICD2._4Service.Logic
                             // file goes into the same staging folder that both upload methods
                             // scan.
                             dsLaneTransactions.WriteXml(FastagBank.TranencFilePath + Config.Seperator + TollTransactionFileName);
-                            Common.WriteLog("Total Transaction Updated Successfully. Transaction Number = " + LaneTransactions.ToString().Substring(1), true, LogSeverity.Info);
+                            Common.WriteLog("Total Transaction Updated Successfully. Transaction Number = " + LaneTransactions.Substring(1), true, LogSeverity.Info);
 
 
                         }
