@@ -402,8 +402,6 @@ namespace TollXpertICD2._4Service.Logic
         {
             try
             {
-                // Despite its name, this variable holds the discount directory, and every listing
-                // below reads from it.
                 string sftpDiscountPath = ConfigHelper.Config.SftpDiscountPath;
 
               
